@@ -1,0 +1,9 @@
+namespace Infra.Net.BCHttps.lib
+{
+    /// <summary>
+    /// Marker type whose namespace locates the embedded library resources.
+    /// </summary>
+    class Lib
+    {
+    }
+}
