@@ -1,3 +1,5 @@
+using Newtonsoft.Json;
+
 namespace Unity.Licensing.Server.Shared.Contracts
 {
     public class LeaseRevocationRequest
@@ -6,6 +8,7 @@ namespace Unity.Licensing.Server.Shared.Contracts
         /// Used only by reflection-based creation, such as deserialization, so that Reason is never
         /// left unset.
         /// </summary>
+        [JsonConstructor]
         private LeaseRevocationRequest()
         {
             Reason = "N/A";

@@ -25,5 +25,5 @@ public class PagedResult<T>
     /// True when a later page exists. With pages counted from zero, PageIndex 1, PageSize 10 and
     /// Total 25 give 20 &lt; 25, so true. While PageSize is 0 this is always false.
     /// </summary>
-    public bool HasMore => (PageIndex + 1) * PageSize < Total;
+    public bool HasMore => PageSize > 0 && (PageIndex + 1) * PageSize < Total;
 }
