@@ -1,0 +1,11 @@
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Unity.Licensing.Analytics
+{
+    public interface IAnalyticService
+    {
+        Task<bool> ForceFlush(int timeoutMilliseconds = Timeout.Infinite);
+        bool ShutDown(int timeoutMilliseconds = -1);
+    }
+}
