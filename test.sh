@@ -14,6 +14,7 @@ if [ ${#need[@]} -gt 0 ]; then
 fi
 
 export PATH="$root/stubs:$PATH" MONO_IOMAP=all DOTNET_CLI_TELEMETRY_OPTOUT=1 DOTNET_NOLOGO=1
+export no_proxy="localhost,127.0.0.1${no_proxy:+,$no_proxy}" NO_PROXY="localhost,127.0.0.1${NO_PROXY:+,$NO_PROXY}"
 
 # SFTP for 003's tests: Debian's sshd on a loopback port with a password user.
 export SFTP_HOST=127.0.0.1 SFTP_PORT=${SFTP_PORT:-2222} SFTP_USER=sftptest SFTP_PASSWORD=sftptest

@@ -204,9 +204,8 @@ namespace Infra.Net.BCHttps
                 isProxyConnection = true;
                 targetUri = Proxy.GetProxy(requestUri);
             }
-            // Only the first resolved address is used, and the socket is IPv4 only, so a host
-            // resolving to IPv6 first fails to connect.
-            IPEndPoint endpoint = new IPEndPoint(Dns.GetHostAddresses(targetUri.Host)[0], targetUri.Port);
+            // The socket is IPv4 only, so the first IPv4 address the host resolves to is used.
+            IPEndPoint endpoint = new IPEndPoint(Array.Find(Dns.GetHostAddresses(targetUri.Host), a => a.AddressFamily == AddressFamily.InterNetwork), targetUri.Port);
             socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             socket.Connect(endpoint);
             // Separate read and write streams over one socket are what TlsClientProtocol's
@@ -323,7 +322,8 @@ namespace Infra.Net.BCHttps
                         int nameType = (int)altName[0];
                         if (nameType == Org.BouncyCastle.Asn1.X509.GeneralName.DnsName || nameType == Org.BouncyCastle.Asn1.X509.GeneralName.IPAddress)
                         {
-                            names.Add(altName[1] as string);
+                            // BouncyCastle gives an IP address as "#" and its hex bytes.
+                            names.Add(nameType == Org.BouncyCastle.Asn1.X509.GeneralName.IPAddress ? new IPAddress(Org.BouncyCastle.Utilities.Encoders.Hex.Decode(((string)altName[1]).Substring(1))).ToString() : altName[1] as string);
                         }
                     }
                 }
