@@ -1,0 +1,9 @@
+using Unity.Licensing.Ipc.Messages;
+
+namespace Unity.Licensing.Ipc;
+
+public interface IController
+{
+    Type RequestType { get; }
+    Response HandleRequest(object request, CancellationToken ct);
+}
