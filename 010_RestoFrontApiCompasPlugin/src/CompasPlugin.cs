@@ -550,8 +550,6 @@ namespace Resto.Front.Api.CompasPlugin
 
         private static void DisplayCertificateInformation(SslStream stream)
         {
-            PluginContext.Log.InfoFormat("Certificate revocation list checked: {0}", stream.CheckCertRevocationStatus);
-
             X509Certificate localCertificate = stream.LocalCertificate;
             if (stream.LocalCertificate != null)
             {

@@ -60,13 +60,13 @@ namespace Resto.Front.Api.LorreTra
                 RSA rsa = DotNetUtilities.ToRSA(keyParams as RsaPrivateCrtKeyParameters);
                 // Attaching the private key lets the certificate be used for client
                 // authentication.
-                x509.PrivateKey = rsa;
+                x509 = x509.CopyWithPrivateKey(rsa);
             }
             else
             {
                 var keyPair = ojbectPem as AsymmetricCipherKeyPair;
                 RSA rsa = DotNetUtilities.ToRSA(keyPair.Private as RsaPrivateCrtKeyParameters);
-                x509.PrivateKey = rsa;
+                x509 = x509.CopyWithPrivateKey(rsa);
             }
 
             return x509;
