@@ -110,5 +110,54 @@ namespace Cryptography.Configuration
         {
             get { return String.Format(@"{0}\chain.pfx", System.Environment.CurrentDirectory); }
         }
+
+        /// <summary>
+        /// Arguments of openssl: the pfx file to the private key in PEM, and the certificate file to PEM
+        /// </summary>
+        public string OPENSSL_PFX2PEM_ARGS
+        {
+            get { return "pkcs12 -nocerts -nodes -in "; }
+        }
+
+        public string OPENSSL_PFX2PEM_ARGS2
+        {
+            get { return "x509 -in "; }
+        }
+
+        /// <summary>
+        /// Arguments of openssl: the private key PEM to text
+        /// </summary>
+        public string OPENSSL_PEM2TXT_ARGS
+        {
+            get { return "rsa -in "; }
+        }
+
+        public string OPENSSL_PEM2TXT_ARGS2
+        {
+            get { return " -text -noout -out "; }
+        }
+
+        /// <summary>
+        /// Arguments of openssl: the private key and certificate PEM to a pfx file with a password
+        /// </summary>
+        public string OPENSSL_PEM2PFX_ARGS
+        {
+            get { return "pkcs12 -export -out "; }
+        }
+
+        public string OPENSSL_PEM2PFX_ARGS2
+        {
+            get { return " -inkey "; }
+        }
+
+        public string OPENSSL_PEM2PFX_ARGS3
+        {
+            get { return " -in "; }
+        }
+
+        public string OPENSSL_PEM2PFX_ARGS4
+        {
+            get { return " -passout pass:"; }
+        }
     }
 }

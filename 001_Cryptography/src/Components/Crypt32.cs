@@ -1,0 +1,31 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace Cryptography.Components
+{
+    /// <summary>
+    /// The crypt32 and advapi32 functions that GetPublicKeyFromX509Certificate calls (Windows only).
+    /// </summary>
+    internal static class Crypt32
+    {
+        public const uint PKCS_7_OR_X509 = 0x00010001;
+
+        [DllImport("crypt32.dll", SetLastError = true)]
+        public static extern IntPtr CertCreateCertificateContext(uint dwCertEncodingType, byte[] pbCertEncoded, int cbCertEncoded);
+
+        [DllImport("crypt32.dll", SetLastError = true)]
+        public static extern bool CertFreeCertificateContext(int pCertContext);
+
+        [DllImport("advapi32.dll", SetLastError = true, CharSet = CharSet.Auto)]
+        public static extern bool CryptAcquireContext(ref uint hProv, string pszContainer, string pszProvider, uint dwProvType, uint dwFlags);
+
+        [DllImport("crypt32.dll", SetLastError = true)]
+        public static extern bool CryptImportPublicKeyInfo(uint hCryptProv, uint dwCertEncodingType, IntPtr pInfo, ref uint phKey);
+
+        [DllImport("advapi32.dll", SetLastError = true)]
+        public static extern bool CryptExportKey(uint hKey, uint hExpKey, uint dwBlobType, uint dwFlags, uint pbData, ref uint pdwDataLen);
+
+        [DllImport("advapi32.dll", SetLastError = true)]
+        public static extern bool CryptReleaseContext(uint hProv, uint dwFlags);
+    }
+}
