@@ -56,6 +56,12 @@ namespace calvalor.SDK.FTP
             {
                 _workingDirectory = "/";
             }
+            // A relative path is taken from the root; changed into again on every call, it would
+            // otherwise go one level deeper each time.
+            else if (!_workingDirectory.StartsWith("/"))
+            {
+                _workingDirectory = "/" + _workingDirectory;
+            }
         }
 
         /// <summary>
@@ -117,7 +123,7 @@ namespace calvalor.SDK.FTP
 
             EnsureConnected();
             FtpCopyFileOptions copyFileOptions = FtpCopyFileOptions.GetOption(options);
-            var remoteExistsOption = copyFileOptions.remoteExistsOption;
+            var remoteExistsOption = (FtpRemoteExists)copyFileOptions.remoteExistsOption;
 
             // The whole source file is held in memory between the download and the upload. Copy
             // cost therefore grows with file size, and the source is never touched on the server.
@@ -192,7 +198,7 @@ namespace calvalor.SDK.FTP
             EnsureConnected();
 
             var moveFileOptions = FtpMoveFileOptions.GetOption(options);
-            var remoteExistsOption = moveFileOptions.remoteExistsOption;
+            var remoteExistsOption = (FtpRemoteExists)moveFileOptions.remoteExistsOption;
 
             // MoveFile returns false on failure instead of throwing. The remote-exists option
             // controls what happens when the target path is already taken.
@@ -302,8 +308,8 @@ namespace calvalor.SDK.FTP
 
             this.EnsureConnected();
             FtpUploadFileOptions uploadFileOptions = FtpUploadFileOptions.GetOption(options);
-            var remoteExistsOption = uploadFileOptions.remoteExistsOption;
-            var verifyOption = uploadFileOptions.verifyOption;
+            var remoteExistsOption = (FtpRemoteExists)uploadFileOptions.remoteExistsOption;
+            var verifyOption = (FtpVerify)uploadFileOptions.verifyOption;
 
             // This stays null when the script gave no callback, so FluentFTP does no progress
             // reporting at all.
@@ -397,7 +403,7 @@ namespace calvalor.SDK.FTP
             // The options are read through FtpUploadFileOptions, so the option names shown for
             // uploadFile also apply here.
             FtpUploadFileOptions uploadFileOptions = FtpUploadFileOptions.GetOption(options);
-            var remoteExistsOption = uploadFileOptions.remoteExistsOption;
+            var remoteExistsOption = (FtpRemoteExists)uploadFileOptions.remoteExistsOption;
 
             Action<FtpProgress> internalProgressAction = null;
             if (uploadFileOptions.progressAction != null)
@@ -597,8 +603,8 @@ namespace calvalor.SDK.FTP
 
             EnsureConnected();
             FtpDownloadFileOptions downloadFileOption = FtpDownloadFileOptions.GetOption(options);
-            var localExistsOption = downloadFileOption.localExistsOption;
-            var verifyOption = downloadFileOption.verifyOption;
+            var localExistsOption = (FtpLocalExists)downloadFileOption.localExistsOption;
+            var verifyOption = (FtpVerify)downloadFileOption.verifyOption;
 
             Action<FtpProgress> internalProgressAction = null;
             if (downloadFileOption.progressAction != null)
@@ -820,8 +826,8 @@ namespace calvalor.SDK.FTP
         /// <return>Ausgangs - Serverpfad.</return>
         public string getWorkingDirectory()
         {
-            // This returns the configured path, or "/" when none was set. It is not queried from
-            // the server.
+            // This returns the configured path made absolute, or "/" when none was set. It is not
+            // queried from the server.
             return this._workingDirectory;
         }
 

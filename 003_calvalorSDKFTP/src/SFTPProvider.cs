@@ -205,7 +205,7 @@ namespace calvalor.SDK.FTP
             // gives an empty string here.
             var targetPathElements = targetFilePath.Split('/');
             var targetDirectory = string.Join("/", targetPathElements.Take(targetPathElements.Length - 1));
-            if (!_ftpClient.Exists(targetDirectory))
+            if (targetDirectory.Length > 0 && !_ftpClient.Exists(GetPath(targetDirectory)))
                 await createDirectoryAsync(targetDirectory);
 
             var allowOverwrite = moveOptions.remoteExistsOption == SFtpRemoteExistsOption.overwrite;
@@ -219,10 +219,10 @@ namespace calvalor.SDK.FTP
 
                 // The existing target is deleted first, so that the rename that follows does not
                 // run into an existing file.
-                await _ftpClient.DeleteFileAsync(relativeTargetPath);
+                await _ftpClient.DeleteFileAsync(relativeTargetPath, default);
             }
 
-            var fileInfo = await _ftpClient.GetAsync(relativeSourcePath);
+            var fileInfo = await _ftpClient.GetAsync(relativeSourcePath, default);
             // This is a server-side rename, so no file data is transferred.
             fileInfo.MoveTo(relativeTargetPath);
         }
@@ -361,7 +361,7 @@ namespace calvalor.SDK.FTP
 
             var relativeFilePath = GetPath(filePath);
 
-            await _ftpClient.DeleteFileAsync(relativeFilePath);
+            await _ftpClient.DeleteFileAsync(relativeFilePath, default);
         }
         public async Task deleteFileAsync(string filePath, string? fileName)
         {
@@ -432,7 +432,7 @@ namespace calvalor.SDK.FTP
             var fileAttributes = _ftpClient.GetAttributes(relativeSourcePath);
             // FileShare.None keeps other processes from opening the local file during the
             // download.
-            using (var fileStream = new FileStream(localPath, fileMode, FileAccess.ReadWrite, FileShare.None))
+            using (var fileStream = new FileStream(localPath, fileMode, FileAccess.Write, FileShare.None))
             {
                 Action<ulong>? action = null;
 

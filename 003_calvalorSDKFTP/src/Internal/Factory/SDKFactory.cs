@@ -1,4 +1,3 @@
-using calvalor.SDK.FTP.Api;
 using Calvalor.Scripting.SDKCore.Factory;
 using Serilog;
 using Microsoft.ClearScript;

@@ -61,7 +61,7 @@ namespace calvalor.SDK.FTP.Options.Ftp
     public class FtpUploadFileOptions
     {
         [Calvalor.Scripting.SDKCore.SDKPropertyType(typeof(Action<FtpProgressInfo>), true)]
-        public object progressAction { get; set; }
+        public dynamic progressAction { get; set; }
 
         [Calvalor.Scripting.SDKCore.SDKPropertyType(typeof(Enums.Ftp.FtpRemoteExistsOption), true)]
         public Enums.Ftp.FtpRemoteExistsOption remoteExistsOption { get; set; } = Enums.Ftp.FtpRemoteExistsOption.overwrite;
@@ -104,7 +104,7 @@ namespace calvalor.SDK.FTP.Options.Ftp
     public class FtpUploadFileBytesOptions
     {
         [Calvalor.Scripting.SDKCore.SDKPropertyType(typeof(Action<FtpProgressInfo>), true)]
-        public object progressAction { get; set; }
+        public dynamic progressAction { get; set; }
 
         [Calvalor.Scripting.SDKCore.SDKPropertyType(typeof(Enums.Ftp.FtpRemoteExistsOption), true)]
         public Enums.Ftp.FtpRemoteExistsOption remoteExistsOption { get; set; } = Enums.Ftp.FtpRemoteExistsOption.overwrite;
@@ -140,7 +140,7 @@ namespace calvalor.SDK.FTP.Options.Ftp
     public class FtpDownloadFileOptions
     {
         [Calvalor.Scripting.SDKCore.SDKPropertyType(typeof(Action<FtpProgressInfo>), true)]
-        public object? progressAction { get; set; }
+        public dynamic? progressAction { get; set; }
 
 
         [Calvalor.Scripting.SDKCore.SDKPropertyType(typeof(Enums.Ftp.FtpLocalExistsOption), true)]
@@ -186,7 +186,7 @@ namespace calvalor.SDK.FTP.Options.Ftp
         public long restartPosition { get; set; } = 0;
 
         [Calvalor.Scripting.SDKCore.SDKPropertyType(typeof(Action<FtpProgressInfo>), true)]
-        public object? progressAction { get; set; }
+        public dynamic? progressAction { get; set; }
 
         /// <summary>
         /// This also defaults to 0 when the script does not set it.

@@ -23,7 +23,7 @@ namespace calvalor.SDK.FTP.Options.SFtp
         /// FileInfo and must return a boolean.
         /// </summary>
         [Calvalor.Scripting.SDKCore.SDKPropertyType(typeof(Func<Classes.FileInfo, bool>), true)]
-        public object filter { get; set; } = null;
+        public dynamic filter { get; set; } = null;
 
         [Calvalor.Scripting.SDKCore.SDKIgnore]
         public SFtpListFileOptions()
@@ -67,7 +67,7 @@ namespace calvalor.SDK.FTP.Options.SFtp
         /// script object.
         /// </summary>
         [Calvalor.Scripting.SDKCore.SDKPropertyType(typeof(Action<SFtpProgressInfo>), true)]
-        public object progressAction { get; set; }
+        public dynamic progressAction { get; set; }
 
         /// <summary>
         /// By default an existing remote file is overwritten.
@@ -107,7 +107,7 @@ namespace calvalor.SDK.FTP.Options.SFtp
     public class SFtpUploadFileBytesOptions
     {
         [Calvalor.Scripting.SDKCore.SDKPropertyType(typeof(Action<SFtpProgressInfo>), true)]
-        public object progressAction { get; set; }
+        public dynamic progressAction { get; set; }
 
         [Calvalor.Scripting.SDKCore.SDKPropertyType(typeof(Enums.SFtp.SFtpRemoteExistsOption), true)]
         public Enums.SFtp.SFtpRemoteExistsOption remoteExistsOption { get; set; } = Enums.SFtp.SFtpRemoteExistsOption.overwrite;
@@ -141,7 +141,7 @@ namespace calvalor.SDK.FTP.Options.SFtp
     public class SFtpDownloadFileOptions
     {
         [Calvalor.Scripting.SDKCore.SDKPropertyType(typeof(Action<SFtpProgressInfo>), true)]
-        public object? progressAction { get; set; }
+        public dynamic? progressAction { get; set; }
 
         /// <summary>
         /// By default an existing local file is overwritten.
@@ -179,7 +179,7 @@ namespace calvalor.SDK.FTP.Options.SFtp
     public class SFtpDownloadFileBytesOptions
     {
         [Calvalor.Scripting.SDKCore.SDKPropertyType(typeof(Action<Classes.Ftp.FtpProgressInfo>), true)]
-        public object? progressAction { get; set; }
+        public dynamic? progressAction { get; set; }
 
 
         [Calvalor.Scripting.SDKCore.SDKIgnore]
