@@ -5,6 +5,7 @@ using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Crypto.Generators;
 using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Crypto.Parameters;
 using Org.BouncyCastle.Math;
 using Org.BouncyCastle.OpenSsl;
 using Org.BouncyCastle.Security;
@@ -51,7 +52,10 @@ namespace Resto.Front.Api.LorreTra.Tests
         {
             var generator = new RsaKeyPairGenerator();
             generator.Init(new KeyGenerationParameters(new SecureRandom(), 1024));
-            var keys = generator.GenerateKeyPair();
+            // Mono drops the private key of a certificate whose private exponent is shorter than the modulus.
+            AsymmetricCipherKeyPair keys;
+            do keys = generator.GenerateKeyPair();
+            while (((RsaPrivateCrtKeyParameters)keys.Private).Exponent.BitLength <= 1016);
             var certGenerator = new X509V3CertificateGenerator();
             var name = new X509Name("CN=lorretra-client");
             certGenerator.SetSerialNumber(BigInteger.One);
