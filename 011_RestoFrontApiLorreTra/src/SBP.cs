@@ -25,7 +25,7 @@ namespace Resto.Front.Api.LorreTra
 
 		/// <summary>
 		/// Refunds the order's bank order if it is paid, else cancels it; on success the stored
-		/// data is marked CANCELED.
+		/// data is marked CANCELED. An order already CANCELED needs no bank call.
 		/// </summary>
 		public static bool CancelAndReturn(Guid orderId, out string error)
 		{
@@ -35,6 +35,9 @@ namespace Resto.Front.Api.LorreTra
 				error = "Отсутвуют данные для возврата";
 				return false;
 			}
+			error = null;
+			if (data.status == OrderStatusEnum.CANCELED)
+				return true;
 			var request = new StateRequest { qrcId = data.response.data.qrcId, payrrn = data.response.data.payrrn };
 			var paid = GetState(request)?.data?.status == "ACWP";
 			var result = Post<StateResponse>(paid ? "refund" : "cancel", request);
@@ -51,7 +54,6 @@ namespace Resto.Front.Api.LorreTra
 			data.status = OrderStatusEnum.CANCELED;
 			data.state = result.data;
 			LorreTra.Storage.Save();
-			error = null;
 			return true;
 		}
 

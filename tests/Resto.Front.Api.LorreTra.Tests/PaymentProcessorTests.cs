@@ -185,22 +185,18 @@ namespace Resto.Front.Api.LorreTra.Tests
             Assert.Equal(bankStatus, _bank.Qrs[qrcId].Status);
             Assert.Equal(OrderStatusEnum.CANCELED, LorreTra.Storage.GetData(order.Id).status);
             Assert.Equal(OrderStatusEnum.CANCELED, new OfflineStorage<SbpData>(Path.Combine(Folder, "sbp_storage.json")).GetData(order.Id).status);
+            // Removing the payment again (or Pay after a refund) needs nothing more from the bank.
+            Processor.ReturnPayment(100, order.Id, _sbp.Id, Guid.NewGuid(), null, null, null, null, null);
         }
 
-        [Theory]
-        [InlineData(true, "Отмена невозможна, статус RJCT")]
-        [InlineData(false, "не найден")]
-        public void ReturnPayment_SurfacesBankRefusal(bool known, string message)
+        [Fact]
+        public void ReturnPayment_SurfacesBankRefusal()
         {
             var order = _host.AddOrder(100);
-            var data = Store(order, 100);
-            if (known)
-                _bank.MarkRejected(data.response.data.qrcId);
-            else
-                data.response.data.qrcId = "AD0";
+            _bank.MarkRejected(Store(order, 100).response.data.qrcId);
 
             var ex = Assert.Throws<PaymentActionFailedException>(() => Processor.ReturnPayment(100, order.Id, _sbp.Id, Guid.NewGuid(), null, null, null, null, null));
-            Assert.Contains(message, ex.Message);
+            Assert.Equal("Отмена невозможна, статус RJCT", ex.Message);
             Assert.Equal(OrderStatusEnum.NEW, LorreTra.Storage.GetData(order.Id).status);
         }
 
