@@ -163,6 +163,7 @@ namespace Cryptography.Tests
             Assert.Equal(FailCodes.PrivateKeyInvalidPassword,
                 new FirebirdCryptography().ExtractAndEncryptPrivateKeyEx(input.P("k1024.pfx"), "bad", input.P("k1024.cer"), null).State);
             Assert.Equal(1, new FirebirdCryptography().ExtractAndEncryptPrivateKey(input.P("k1024.pfx"), "bad", input.P("k1024.cer"), null));
+            Assert.Equal(1, new FirebirdCryptography().ExtractAndEncryptPrivateKey(input.P("k1024.pfx"), "O'Brien", input.P("k1024.cer"), null));
         }
 
         [Fact]
@@ -174,6 +175,7 @@ namespace Cryptography.Tests
         [Theory]
         [InlineData("p w")]
         [InlineData("a\\b\"c\\")]
+        [InlineData("O'Brien-2048")]
         public void PasswordNeedingQuotes_IsPassedToOpenssl(string password)
         {
             File.Copy(input.P("k1024.key"), input.P("q.key"), true);

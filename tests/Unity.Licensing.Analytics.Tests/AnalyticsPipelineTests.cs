@@ -36,7 +36,7 @@ namespace Unity.Licensing.Analytics.Tests
                 .AddSingleton<IConfiguration>(config)
                 .AddAnalytics((builder, _) => (configure ?? (b => b))(builder
                     .WithSourceName("Tests.Analytics")
-                    .WithCommonHeader(new AnalyticHeader(new Dictionary<string, object> { ["AppName"] = "tests", ["BuildNumber"] = 7 }))
+                    .WithCommonHeader(new AnalyticHeader(new Dictionary<string, object> { ["AppName"] = "tests", ["BuildNumber"] = 7, ["Built"] = new DateTime(2026, 1, 2, 0, 0, 0, DateTimeKind.Utc) }))
                     .WithEventSchema("test.event", new AnalyticSchema().With("Mode"))
                     .WithBigQueryProcessor()
                     .WithBigQueryScheduledDelay(30_000)))
@@ -66,7 +66,7 @@ namespace Unity.Licensing.Analytics.Tests
             Assert.StartsWith("application/json", request.ContentType);
             Assert.Equal(new[]
             {
-                "{\"common\":{\"appName\":\"tests\",\"buildNumber\":7}}",
+                "{\"common\":{\"appName\":\"tests\",\"buildNumber\":7,\"built\":\"2026-01-02T00:00:00Z\"}}",
                 "{\"type\":\"test.event\",\"msg\":{\"mode\":\"a\"}}",
                 "{\"type\":\"test.event\",\"msg\":{\"mode\":\"b\"}}",
             }, request.Body.Split('\n'));

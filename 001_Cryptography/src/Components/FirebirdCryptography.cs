@@ -389,7 +389,7 @@ namespace Cryptography.Components
         //This method quotes a value when needed so that it is passed as a single command line argument..
         private static string EscapeArgument(string value)
         {
-            if (string.IsNullOrEmpty(value) || value.IndexOfAny(new[] { ' ', '\t', '"', '\\' }) < 0)
+            if (string.IsNullOrEmpty(value) || value.IndexOfAny(new[] { ' ', '\t', '"', '\\', '\'' }) < 0)
             {
                 return value;
             }
