@@ -111,7 +111,7 @@ namespace Cryptography.Tests
             Assert.Contains(input.Openssl("pkey -in " + input.P("k2048.key")),
                 input.Openssl("pkcs12 -in " + input.P("new.pfx") + " -passin pass:pw -nocerts -nodes"));
             var c = new Constants();
-            Assert.All(new[] { c.PRIVATE_KEY_FILE, c.PRIVATE_PEM_FILE, c.PRIVATE_TXT_FILE, c.CERTIFICATE_FILE, c.CERTIFICATE_PEM_FILE, c.CERTIFICATE_PFX_FILE },
+            Assert.All(new[] { c.PRIVATE_KEY_FILE, c.PRIVATE_PEM_FILE, c.PRIVATE_TXT_FILE, c.PRIVATE_XML_FILE, c.CERTIFICATE_FILE, c.CERTIFICATE_PEM_FILE, c.CERTIFICATE_PFX_FILE },
                 f => Assert.False(File.Exists(f), f));
         }
 
@@ -120,6 +120,10 @@ namespace Cryptography.Tests
         {
             Assert.Equal(0, input.Result1024);
             Assert.True(File.Exists(new Constants().PRIVATE_FKEY_FILE));
+            // A 2048-bit key is saved whole, with the 2048-bit key of the key file.
+            Assert.Equal(0, new FirebirdCryptography().ExtractAndEncryptPrivateKey(input.P("k2048.pfx"), "pw", input.P("k2048.cer"), null));
+            string signature = new FirebirdCryptography { PrivateKeySize = 2048 }.EncryptDataSHA256("some text", new Constants().PRIVATE_FKEY_FILE);
+            Assert.True(((RSACryptoServiceProvider)Cert(2048).PublicKey.Key).VerifyData(Encoding.UTF8.GetBytes("some text"), "SHA256", Convert.FromBase64String(signature)));
         }
 
         [Theory]

@@ -14,18 +14,21 @@ namespace Cryptography.Components
         public static extern IntPtr CertCreateCertificateContext(uint dwCertEncodingType, byte[] pbCertEncoded, int cbCertEncoded);
 
         [DllImport("crypt32.dll", SetLastError = true)]
-        public static extern bool CertFreeCertificateContext(int pCertContext);
+        public static extern bool CertFreeCertificateContext(IntPtr pCertContext);
 
         [DllImport("advapi32.dll", SetLastError = true, CharSet = CharSet.Auto)]
-        public static extern bool CryptAcquireContext(ref uint hProv, string pszContainer, string pszProvider, uint dwProvType, uint dwFlags);
+        public static extern bool CryptAcquireContext(ref IntPtr hProv, string pszContainer, string pszProvider, uint dwProvType, uint dwFlags);
 
         [DllImport("crypt32.dll", SetLastError = true)]
-        public static extern bool CryptImportPublicKeyInfo(uint hCryptProv, uint dwCertEncodingType, IntPtr pInfo, ref uint phKey);
+        public static extern bool CryptImportPublicKeyInfo(IntPtr hCryptProv, uint dwCertEncodingType, IntPtr pInfo, ref IntPtr phKey);
 
         [DllImport("advapi32.dll", SetLastError = true)]
-        public static extern bool CryptExportKey(uint hKey, uint hExpKey, uint dwBlobType, uint dwFlags, uint pbData, ref uint pdwDataLen);
+        public static extern bool CryptExportKey(IntPtr hKey, IntPtr hExpKey, uint dwBlobType, uint dwFlags, IntPtr pbData, ref uint pdwDataLen);
 
         [DllImport("advapi32.dll", SetLastError = true)]
-        public static extern bool CryptReleaseContext(uint hProv, uint dwFlags);
+        public static extern bool CryptReleaseContext(IntPtr hProv, uint dwFlags);
+
+        [DllImport("advapi32.dll", SetLastError = true)]
+        public static extern bool CryptDestroyKey(IntPtr hKey);
     }
 }

@@ -520,7 +520,7 @@ namespace Cryptography.Components
                 {
                     localDateOfExpiry = cert.NotAfter;
                 }
-                for (int i = 0; i < 40; i += 2)
+                for (int i = 0; i < 40 && i < cert.SerialNumber.Length; i += 2)
                 {
                     serialNumber = serialNumber + cert.SerialNumber.Substring(i + 1, 1);
                 }
@@ -537,11 +537,11 @@ namespace Cryptography.Components
 
         //Here the result is written in an encrypted file..
         //the modulus, P and Q, and exponent and D, respectively, and InverseQ are encrypted in separate key..
-        //the first 64 bytes of the modulus are encrypted first..
-        //so that the length will be 1024 bits..
+        //the first half of the modulus is encrypted first..
+        //so that each part fits the key of the same length..
         private bool SaveEncryptedPrivateKey(CertificateInfo certInfo)
         {
-            StreamWriter txt;
+            StreamWriter txt = null;
             RSACryptoServiceProvider rsa;
             int index;
             RSAParameters rsaParam;
@@ -660,6 +660,10 @@ namespace Cryptography.Components
             }
             catch (Exception ex)
             {
+                if (txt != null)
+                {
+                    txt.Close();
+                }
                 throw ex;
             }
             return result;
@@ -667,11 +671,11 @@ namespace Cryptography.Components
 
         //Here the result is written in an encrypted file..
         //the modulus, P and Q, and exponent and D, respectively, and InverseQ are encrypted in separate key..
-        //the first 64 bytes of the modulus are encrypted first..
-        //so that the length will be 1024 bits..
+        //the first half of the modulus is encrypted first..
+        //so that each part fits the key of the same length..
         private bool SaveEncryptedPrivateKey()
         {
-            StreamWriter txt;
+            StreamWriter txt = null;
             RSACryptoServiceProvider rsa;
             int index;
             RSAParameters rsaParam;
@@ -708,30 +712,30 @@ namespace Cryptography.Components
             try
             {
                 result = true;
-                rsa = GetRsaCspKey();
+                rsa = privateKeyLength == 2048 ? GetRsaCspKeyEx() : GetRsaCspKey();
 
                 rsaParam = new RSAParameters();
                 var bin = new BinaryFormatter();
                 ms = new MemoryStream();
                 txt = new StreamWriter(constants.PRIVATE_FKEY_FILE);
 
-                modulus1Array = new byte[64];
-                modulus2Array = new byte[64];
-                d1Array = new byte[64];
-                d2Array = new byte[64];
+                modulus1Array = new byte[privateKeyLength / 2 / 8];
+                modulus2Array = new byte[privateKeyLength / 2 / 8];
+                d1Array = new byte[privateKeyLength / 2 / 8];
+                d2Array = new byte[privateKeyLength / 2 / 8];
 
                 rsaParam = this.rsaParam;
                 var noCertificateArray = Encoding.ASCII.GetBytes(serialNumber);
                 //This is to serialize..
                 bin.Serialize(ms, localDateOfExpiry);
                 var dateOfExpiryArray = ms.ToArray();
-                for (index = 0; index < 64; index++)
+                for (index = 0; index < privateKeyLength / 2 / 8; index++)
                 {
 
                     modulus1Array[index] = rsaParam.Modulus[index];
-                    modulus2Array[index] = rsaParam.Modulus[index + 64];
+                    modulus2Array[index] = rsaParam.Modulus[index + privateKeyLength / 2 / 8];
                     d1Array[index] = rsaParam.D[index];
-                    d2Array[index] = rsaParam.D[index + 64];
+                    d2Array[index] = rsaParam.D[index + privateKeyLength / 2 / 8];
 
                 }
 
@@ -783,6 +787,10 @@ namespace Cryptography.Components
             }
             catch (Exception ex)
             {
+                if (txt != null)
+                {
+                    txt.Close();
+                }
                 result = false;
             }
             return result;
@@ -804,7 +812,10 @@ namespace Cryptography.Components
             //privatekey size's changing thereby the system should be ready once this happens..
             //Added to have the length..
 
-            keySize = File.OpenText(constants.PRIVATE_TXT_FILE).ReadLine();
+            using (TextReader keySizeReader = File.OpenText(constants.PRIVATE_TXT_FILE))
+            {
+                keySize = keySizeReader.ReadLine();
+            }
             keySize = keySize.Substring(14, 4);
             privateKeyLength = int.Parse(keySize);
 
@@ -1237,6 +1248,10 @@ namespace Cryptography.Components
                 {
                     File.Delete(constants.PRIVATE_TXT_FILE);
                 }
+                if (File.Exists(constants.PRIVATE_XML_FILE))
+                {
+                    File.Delete(constants.PRIVATE_XML_FILE);
+                }
                 if (File.Exists(constants.CERTIFICATE_FILE))
                 {
                     File.Delete(constants.CERTIFICATE_FILE);
@@ -1304,7 +1319,7 @@ namespace Cryptography.Components
             IntPtr pCertContext;
             string keyspecOID;
             RSACryptoServiceProvider rsa = null;
-            uint dwKeySpec = 0;
+            IntPtr dwKeySpec = IntPtr.Zero;
 
             ptrPubKey = IntPtr.Zero;
             pCertContext = IntPtr.Zero;
@@ -1315,74 +1330,81 @@ namespace Cryptography.Components
             if (pCertContext == IntPtr.Zero)
                 throw new Exception(string.Format("CertCreateCertificateContext returned null. LastError={0}", Marshal.GetLastWin32Error()));
 
-            keyspecOID = null;
-
-            //Acquire the provider context, creating the key set or using the machine key set when needed
-            if (!Crypt32.CryptAcquireContext(ref dwKeySpec, keyspecOID, null, PROV_RSA_FULL, 0) &&
-                !Crypt32.CryptAcquireContext(ref dwKeySpec, keyspecOID, null, PROV_RSA_FULL, CRYPT_NEWKEYSET) &&
-                !Crypt32.CryptAcquireContext(ref dwKeySpec, keyspecOID, null, PROV_RSA_FULL, CRYPT_MACHINE_KEYSET) &&
-                !Crypt32.CryptAcquireContext(ref dwKeySpec, keyspecOID, null, PROV_RSA_FULL, CRYPT_MACHINE_KEYSET | CRYPT_NEWKEYSET))
+            IntPtr hKey = IntPtr.Zero;
+            try
             {
-                throw new Exception(string.Format("CryptAcquireContext returned the following error: {0}",
-                        new System.ComponentModel.Win32Exception(Marshal.GetLastWin32Error()).Message));
+                keyspecOID = null;
+
+                //Acquire the provider context, creating the key set or using the machine key set when needed
+                if (!Crypt32.CryptAcquireContext(ref dwKeySpec, keyspecOID, null, PROV_RSA_FULL, 0) &&
+                    !Crypt32.CryptAcquireContext(ref dwKeySpec, keyspecOID, null, PROV_RSA_FULL, CRYPT_NEWKEYSET) &&
+                    !Crypt32.CryptAcquireContext(ref dwKeySpec, keyspecOID, null, PROV_RSA_FULL, CRYPT_MACHINE_KEYSET) &&
+                    !Crypt32.CryptAcquireContext(ref dwKeySpec, keyspecOID, null, PROV_RSA_FULL, CRYPT_MACHINE_KEYSET | CRYPT_NEWKEYSET))
+                {
+                    throw new Exception(string.Format("CryptAcquireContext returned the following error: {0}",
+                            new System.ComponentModel.Win32Exception(Marshal.GetLastWin32Error()).Message));
+                }
+
+                IntPtr ptr1 = Marshal.ReadIntPtr(pCertContext, 3 * IntPtr.Size); //This deals with the CERT_CONTEXT pointer.
+                //SubjectPublicKeyInfo of CERT_INFO is at 0x38 in a 32-bit process and at 0x60 in a 64-bit one
+                IntPtr puPubKeyStruct = IntPtr.Add(ptr1, IntPtr.Size == 8 ? 0x60 : 0x38);
+
+                if (!Crypt32.CryptImportPublicKeyInfo(dwKeySpec, Crypt32.PKCS_7_OR_X509, puPubKeyStruct, ref hKey))
+                {
+                    var lastError = Marshal.GetLastWin32Error();
+                    throw new Exception("CryptImportPublicKeyInfo returned the following error: " + lastError.ToString());
+                }
+
+                uint cbSize = 0;
+                if (!Crypt32.CryptExportKey(hKey, IntPtr.Zero, PUBLICKEYBLOB, 0, IntPtr.Zero, ref cbSize))
+                {
+                    var lastError = Marshal.GetLastWin32Error();
+                    throw new Exception("CryptExportKey returned the following error: " + lastError.ToString());
+                }
+
+                //This is to get the pointer to the structure
+                ptrPubKey = Marshal.AllocHGlobal((int)cbSize);
+
+                if (!Crypt32.CryptExportKey(hKey, IntPtr.Zero, PUBLICKEYBLOB, 0, ptrPubKey, ref cbSize))
+                {
+                    var lastError = Marshal.GetLastWin32Error();
+                    throw new Exception("CryptExportKey returned the following error: " + lastError.ToString());
+                }
+
+                //Put the return byte array to a new byte arry to get a hard copy
+                byte[] pubKeyLength = new byte[4];
+                Marshal.Copy(IntPtr.Add(ptrPubKey, 16), pubKeyLength, 0, 4);
+                //Windows is littl-endian, convert big endian to littl endian
+                Array.Reverse(pubKeyLength);
+                //Read byte array as int
+                int bitLen = Marshal.ReadInt32(ptrPubKey, 12);
+
+                byte[] publicKey = new byte[bitLen / 8];
+                Marshal.Copy(IntPtr.Add(ptrPubKey, 20), publicKey, 0, bitLen / 8);
+                Array.Reverse(publicKey);
+
+                RSAParameters rsaParameters = new RSAParameters();
+
+                rsaParameters.Exponent = pubKeyLength;
+                rsaParameters.Modulus = publicKey;
+
+                rsa = new RSACryptoServiceProvider();
+                rsa.ImportParameters(rsaParameters);
             }
-
-            IntPtr ptr1 = (IntPtr)Marshal.ReadInt32(pCertContext, 12); //This deals with the CERT_CONTEXT pointer.
-            IntPtr puPubKeyStruct = (IntPtr)(ptr1.ToInt32() + 0x38);
-
-            uint hKey = 0;
-
-            if (!Crypt32.CryptImportPublicKeyInfo(dwKeySpec, Crypt32.PKCS_7_OR_X509, puPubKeyStruct, ref hKey))
+            finally
             {
-                var lastError = Marshal.GetLastWin32Error();
-                throw new Exception("CryptImportPublicKeyInfo returned the following error: " + lastError.ToString());
+                if (hKey != IntPtr.Zero)
+                    Crypt32.CryptDestroyKey(hKey);
+
+                if (pCertContext != IntPtr.Zero)
+                    Crypt32.CertFreeCertificateContext(pCertContext);
+
+                if (dwKeySpec != IntPtr.Zero)
+                    Crypt32.CryptReleaseContext(dwKeySpec, 0);
+
+                if (ptrPubKey != IntPtr.Zero)
+                    Marshal.FreeHGlobal(ptrPubKey);
             }
-
-            uint cbSize = 0;
-            if (!Crypt32.CryptExportKey(hKey, 0, PUBLICKEYBLOB, 0, 0, ref cbSize))
-            {
-                var lastError = Marshal.GetLastWin32Error();
-                throw new Exception("CryptExportKey returned the following error: " + lastError.ToString());
-            }
-
-            //This is to get the pointer to the structure
-            ptrPubKey = Marshal.AllocHGlobal((int)cbSize);
-
-            if (!Crypt32.CryptExportKey(hKey, 0, PUBLICKEYBLOB, 0, (uint)ptrPubKey.ToInt32(), ref cbSize))
-            {
-                var lastError = Marshal.GetLastWin32Error();
-                throw new Exception("CryptExportKey returned the following error: " + lastError.ToString());
-            }
-
-            //Put the return byte array to a new byte arry to get a hard copy
-            byte[] pubKeyLength = new byte[4];
-            Marshal.Copy(new IntPtr(ptrPubKey.ToInt32() + 16), pubKeyLength, 0, 4);
-            //Windows is littl-endian, convert big endian to littl endian
-            Array.Reverse(pubKeyLength);
-            //Read byte array as int
-            int bitLen = Marshal.ReadInt32(ptrPubKey, 12);
-
-            byte[] publicKey = new byte[bitLen / 8];
-            Marshal.Copy(new IntPtr(ptrPubKey.ToInt32() + 20), publicKey, 0, bitLen / 8);
-            Array.Reverse(publicKey);
-
-            RSAParameters rsaParameters = new RSAParameters();
-
-            rsaParameters.Exponent = pubKeyLength;
-            rsaParameters.Modulus = publicKey;
-
-            rsa = new RSACryptoServiceProvider();
-            rsa.ImportParameters(rsaParameters);
-
-
-            if (pCertContext != IntPtr.Zero)
-                Crypt32.CertFreeCertificateContext(pCertContext.ToInt32());
-
-            if (dwKeySpec != 0)
-                Crypt32.CryptReleaseContext(dwKeySpec, 0);
-
-            if (ptrPubKey != IntPtr.Zero)
-                Marshal.FreeHGlobal(ptrPubKey);
 
             return rsa;
         }
