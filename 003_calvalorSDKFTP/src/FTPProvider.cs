@@ -44,7 +44,7 @@ namespace calvalor.SDK.FTP
             {
                 ReadTimeout = connectionSettings.readTimeout,
                 ConnectTimeout = connectionSettings.connectTimeout,
-                DataConnectionType = connectionSettings.passive ? FtpDataConnectionType.PASV : FtpDataConnectionType.AutoPassive,
+                DataConnectionType = connectionSettings.passive ? FtpDataConnectionType.PASV : FtpDataConnectionType.AutoActive,
             };
 
             this._ftpClient = new FtpClient(connectionSettings.host, connectionSettings.port, config);
@@ -417,9 +417,13 @@ namespace calvalor.SDK.FTP
             //convert javascript arraybufferview in c#-stream
             using (var stream = bytes.InvokeWithDirectAccess(ptr =>
             {
-                // The stream reads the script array's own memory through a pointer. Its length is
-                // the array's byte size, so an empty array uploads an empty file.
-                return new UnmanagedMemoryStream((byte*)ptr.ToPointer(), (long)bytes.Size);
+                // The script array's memory is valid only inside this callback, so its bytes are
+                // copied here. Its length is the array's byte size, so an empty array uploads an
+                // empty file.
+                var copy = new MemoryStream();
+                new UnmanagedMemoryStream((byte*)ptr.ToPointer(), (long)bytes.Size).CopyTo(copy);
+                copy.Position = 0;
+                return copy;
             }))
             {
                 // As with uploadFile, missing remote directories are created, and only a Failed

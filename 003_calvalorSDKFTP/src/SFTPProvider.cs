@@ -316,11 +316,17 @@ namespace calvalor.SDK.FTP
 
             var scriptEngine = ScriptEngine.Current;
 
-            // The typed array's memory is read directly, so the script must not change or release
-            // the array until the upload finishes.
-            using (var unmanagedMemoryStream = ((IArrayBufferView)bytes).InvokeWithDirectAccess(ptr => CreateUnmanagedMemoryStream(ptr, (long)((IArrayBufferView)bytes).Size)))
+            // The typed array's memory is valid only inside the direct-access callback, so its bytes
+            // are copied there before the upload reads them on another thread.
+            using (var memoryStream = ((IArrayBufferView)bytes).InvokeWithDirectAccess(ptr =>
             {
-                var fileSize = (ulong)unmanagedMemoryStream.Length;
+                var copy = new MemoryStream();
+                CreateUnmanagedMemoryStream(ptr, (long)((IArrayBufferView)bytes).Size).CopyTo(copy);
+                copy.Position = 0;
+                return copy;
+            }))
+            {
+                var fileSize = (ulong)memoryStream.Length;
 
                 Action<ulong>? action = null;
 
@@ -332,7 +338,7 @@ namespace calvalor.SDK.FTP
                     action = (p) => internalAction(new SFtpProgressInfo(string.Empty, remotePath, p, fileSize).ToJavaScriptObject(scriptEngine));
                 }
 
-                await Task.Run(() => _ftpClient.UploadFile(unmanagedMemoryStream, relativeTargetPath, allowOverwrite, action));
+                await Task.Run(() => _ftpClient.UploadFile(memoryStream, relativeTargetPath, allowOverwrite, action));
             }
         }
         public async Task uploadFileBytesAsync(ITypedArray<byte> bytes, string? remoteDirectoryPath, string? remoteFileName, [SDKParam(typeof(SFtpUploadFileBytesOptions))] IScriptObject? options = null)
@@ -411,8 +417,8 @@ namespace calvalor.SDK.FTP
             }
             else if (downloadFileOption.localExistsOption == SFtpLocalExistsOption.resume)
             {
-                // Resume opens the local file for appending, and the downloaded data is written
-                // after its existing content.
+                // Resume opens the local file for appending, and only the remote data past its
+                // existing length is downloaded and written after it.
                 fileMode = FileMode.Append;
             }
             else if (downloadFileOption.localExistsOption == SFtpLocalExistsOption.skip)
@@ -442,7 +448,20 @@ namespace calvalor.SDK.FTP
                     action = (p) => internalAction(new SFtpProgressInfo(localPath, remotePath, p, (ulong) fileAttributes.Size).ToJavaScriptObject(scriptEngine));
                 }
 
-                await Task.Run(() => _ftpClient.DownloadFile(relativeSourcePath, fileStream, action));
+                await Task.Run(() =>
+                {
+                    if (fileMode != FileMode.Append)
+                    {
+                        _ftpClient.DownloadFile(relativeSourcePath, fileStream, action);
+                        return;
+                    }
+                    using (var remoteStream = _ftpClient.OpenRead(relativeSourcePath))
+                    {
+                        remoteStream.Seek(fileStream.Length, SeekOrigin.Begin);
+                        remoteStream.CopyTo(fileStream);
+                    }
+                    action?.Invoke((ulong)fileStream.Length);
+                });
             }
         }
 

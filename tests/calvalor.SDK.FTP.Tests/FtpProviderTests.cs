@@ -47,6 +47,8 @@ public class FtpProviderTests(FtpServerFixture server) : IClassFixture<FtpServer
 
         ftp.deleteFile("jobs/out", "b.txt");
         Assert.False(File.Exists(Remote("jobs/out/b.txt")));
+        ftp.uploadFileBytes(ScriptBytes.Of("bytes"), "jobs/in", "b.bin");
+        Assert.Equal("bytes", File.ReadAllText(Remote("jobs/in/b.bin")));
         ftp.deleteDirectory("jobs");
         Assert.False(Directory.Exists(Remote("jobs")));
     }

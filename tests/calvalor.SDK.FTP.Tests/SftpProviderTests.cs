@@ -71,6 +71,8 @@ public class SftpProviderTests : IAsyncLifetime
         await sftp.downloadFileAsync("out/b.txt", Local("b.txt"));
         Assert.Equal("alpha", File.ReadAllText(Local("b.txt")));
 
+        await sftp.uploadFileBytesAsync(ScriptBytes.Of("bytes"), "out", "d.bin");
+        Assert.Equal("bytes", _raw.ReadAllText($"{_base}/out/d.bin"));
         await sftp.deleteFileAsync("out", "b.txt");
         Assert.False(await sftp.fileExistsAsync("out/b.txt"));
         await sftp.deleteDirectoryAsync("in");
@@ -109,12 +111,13 @@ public class SftpProviderTests : IAsyncLifetime
     {
         using var sftp = Provider(_base);
         await sftp.uploadFileAsync(Local("s.txt", "server"), "s.txt");
-        var local = Local("l.txt", "local");
+        var local = Local("l.txt", "serv");
         await sftp.downloadFileAsync("s.txt", local, new OptionsObject(new() { ["localExistsOption"] = "skip" }));
-        Assert.Equal("local", File.ReadAllText(local));
+        Assert.Equal("serv", File.ReadAllText(local));
+        // Resume fetches only what lies past the local file's length.
         await sftp.downloadFileAsync("s.txt", local, new OptionsObject(new() { ["localExistsOption"] = "resume" }));
-        Assert.Equal("localserver", File.ReadAllText(local));
-        await sftp.downloadFileAsync("s.txt", local);
+        Assert.Equal("server", File.ReadAllText(local));
+        await sftp.downloadFileAsync("s.txt", Local("l.txt", "local"));
         Assert.Equal("server", File.ReadAllText(local));
     }
 

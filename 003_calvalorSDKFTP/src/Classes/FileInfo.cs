@@ -61,11 +61,12 @@ namespace calvalor.SDK.FTP.Classes
         {
             this.path = item.FullName;
 
-            // The comparison uses the current culture and ignores case. For workingDirectory
-            // "/home/u" and "/home/u/in/a.txt", the path becomes "in/a.txt".
-            if (this.path.StartsWith(workingDirectory, StringComparison.CurrentCultureIgnoreCase))
+            // The comparison is exact and ends at a "/". For workingDirectory "/home/u" and
+            // "/home/u/in/a.txt", the path becomes "in/a.txt"; "/home/u2/a.txt" stays as it is.
+            var prefix = workingDirectory.TrimEnd('/') + "/";
+            if (this.path.StartsWith(prefix, StringComparison.Ordinal))
             {
-                this.path = this.path.Substring(workingDirectory.Length).TrimStart('/');
+                this.path = this.path.Substring(prefix.Length);
             }
 
             this.fileName = item.Name;

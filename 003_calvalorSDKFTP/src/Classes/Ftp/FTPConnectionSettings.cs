@@ -26,7 +26,7 @@ namespace calvalor.SDK.FTP.Classes.Ftp
         public int connectTimeout { get; set; } = 15000;
 
         /// <summary>
-        /// true: plain PASV data connections; false: FluentFTP picks the passive mode itself.
+        /// true: plain PASV data connections; false: active data connections, FluentFTP picks EPRT or PORT.
         /// </summary>
         public bool passive { get; set; }
     }

@@ -178,7 +178,7 @@ namespace calvalor.SDK.FTP.Options.SFtp
     [Calvalor.Scripting.SDKCore.SDKInterface(null, Inline = true)]
     public class SFtpDownloadFileBytesOptions
     {
-        [Calvalor.Scripting.SDKCore.SDKPropertyType(typeof(Action<Classes.Ftp.FtpProgressInfo>), true)]
+        [Calvalor.Scripting.SDKCore.SDKPropertyType(typeof(Action<SFtpProgressInfo>), true)]
         public dynamic? progressAction { get; set; }
 
 
