@@ -24,6 +24,7 @@ namespace Unity.Licensing.Analytics
         TracerProvider m_TracerProvider;
         static ActivityListener s_ActivityListener;
         readonly System.Collections.Generic.IList<BaseExporter<Activity>> m_Exporters;
+        readonly EventHandler m_ProcessExitHandler;
         bool m_Disposed;
 
         public static void SetupCaptureActivitiesBeforeInit(string sourceName, ActivityTraceId correlationId)
@@ -62,7 +63,9 @@ namespace Unity.Licensing.Analytics
             CorrelationId = correlationId;
 
             // Pending spans are flushed when the process exits, even if Dispose is never called.
-            AppDomain.CurrentDomain.ProcessExit += (sender, e) => { FlushAndShutDown(); };
+            // Dispose removes the handler.
+            m_ProcessExitHandler = (sender, e) => { FlushAndShutDown(); };
+            AppDomain.CurrentDomain.ProcessExit += m_ProcessExitHandler;
             m_TracerProvider = tracerProviderBuilder?.Build();
             // This is set before the replay so activities started during export are not buffered.
             s_IsInitialized = true;
@@ -71,6 +74,7 @@ namespace Unity.Licensing.Analytics
 
         private void SendPreInitAnalytics()
         {
+            Activity[] preInitActivities = null;
             foreach (var exporter in m_Exporters)
             {
                 if (s_AccumulatedActivities == null)
@@ -80,17 +84,17 @@ namespace Unity.Licensing.Analytics
                 if (s_AccumulatedActivities.Count == 0)
                     return;
 
-                // Only stopped activities are replayed, and running ones stay buffered. Each one
-                // is removed once taken, so only the first exporter receives it.
-                var preInitActivities = s_AccumulatedActivities.Values.Where(x => x.IsStopped).ToArray();
+                // Only stopped activities are replayed, and running ones stay buffered. Every
+                // exporter receives the same activities, which are removed after the replay.
+                preInitActivities ??= s_AccumulatedActivities.Values.Where(x => x.IsStopped).ToArray();
                 var aggregatedActivities = new Batch<Activity>(preInitActivities, preInitActivities.Length);
-
-                foreach (var activity in preInitActivities)
-                    s_AccumulatedActivities.TryRemove(activity.Id, out _);
 
                 if (aggregatedActivities.Count > 0)
                     exporter.Export(ref aggregatedActivities);
             }
+
+            foreach (var activity in preInitActivities ?? Array.Empty<Activity>())
+                s_AccumulatedActivities.TryRemove(activity.Id, out _);
         }
 
         public static Activity StartActivity(string name, bool forceNewSpan = false)
@@ -152,11 +156,13 @@ namespace Unity.Licensing.Analytics
 
             try
             {
+                AppDomain.CurrentDomain.ProcessExit -= m_ProcessExitHandler;
                 FlushAndShutDown();
 
                 using var cts = new CancellationTokenSource(TimeSpan.FromMilliseconds(500));
                 // Provider disposal gets 500 ms. On timeout, Wait throws and is swallowed, and
-                // cleanup continues while that task keeps running.
+                // cleanup continues while that task keeps running; the provider is disposed only
+                // there.
                 try
                 {
                     Task.Run(() => { m_TracerProvider?.Dispose(); }).Wait(cts.Token);
@@ -172,7 +178,6 @@ namespace Unity.Licensing.Analytics
                     s_ActivityListener = null;
                 }
 
-                m_TracerProvider?.Dispose();
                 Source?.Dispose();
                 Source = null;
                 s_AccumulatedActivities?.Clear();

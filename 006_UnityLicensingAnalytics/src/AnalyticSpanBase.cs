@@ -74,10 +74,10 @@ namespace Unity.Licensing.Analytics
         {
             var spanEndTime = DateTime.UtcNow;
             AddData(SpanEndTimeKey, DateTime.UtcNow);
-            Activity?.Stop();
             // Convert.ToInt64 rounds ties to even: 1234.5 ms gives 1234 and 1235.5 ms gives 1236.
-            // The duration tag is set after Stop.
+            // The duration tag is set before Stop, so processors that export at stop see it.
             Duration = Convert.ToInt64((spanEndTime - SpanStartTime).TotalMilliseconds);
+            Activity?.Stop();
             Activity?.Dispose();
         }
 

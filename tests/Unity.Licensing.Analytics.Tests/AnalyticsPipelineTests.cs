@@ -7,6 +7,9 @@ using System.Threading.Tasks;
 using AnalyticsCollector;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using OpenTelemetry;
+using OpenTelemetry.Trace;
+using Unity.Licensing.Analytics.Serialization;
 using Xunit;
 
 namespace Unity.Licensing.Analytics.Tests
@@ -21,6 +24,19 @@ namespace Unity.Licensing.Analytics.Tests
             {
                 AddData("Mode", mode);
                 AddData("MachineName", "not-in-schema");
+            }
+        }
+
+        // Records each exported span's mode and whether it carried the duration tag.
+        class Recorder : BaseExporter<Activity>
+        {
+            public readonly List<string> Seen = new List<string>();
+
+            public override ExportResult Export(in Batch<Activity> batch)
+            {
+                foreach (var activity in batch)
+                    Seen.Add($"{activity.GetTagItem("Mode")} {activity.GetTagItem(AnalyticSpanBase.DurationKey) != null}");
+                return ExportResult.Success;
             }
         }
 
@@ -52,12 +68,16 @@ namespace Unity.Licensing.Analytics.Tests
         public async Task SpansArePostedAsHeaderLineAndSchemaFilteredEventLines()
         {
             using var collector = new Collector();
-            using (var provider = Build(collector, "false"))
+            using (var provider = Build(collector, "false", b => { b.CompositeJsonContext.RegisterModule(new PrimitiveContext(new JsonSerializerOptions())); return b; }))
             {
                 var analytics = provider.InitAnalytics();
                 new TestSpan("test.event", "a").Send();
                 new TestSpan("test.event", "b").Send();
                 new TestSpan("no.schema", "c").Send();
+                // No registered module serializes a Guid, so only that key is dropped.
+                var unserializable = new TestSpan("test.event", "d");
+                unserializable.Activity.SetTag("Mode", Guid.Empty);
+                unserializable.Send();
                 Assert.True(await analytics.ForceFlush(5000));
             }
 
@@ -69,6 +89,7 @@ namespace Unity.Licensing.Analytics.Tests
                 "{\"common\":{\"appName\":\"tests\",\"buildNumber\":7,\"built\":\"2026-01-02T00:00:00Z\"}}",
                 "{\"type\":\"test.event\",\"msg\":{\"mode\":\"a\"}}",
                 "{\"type\":\"test.event\",\"msg\":{\"mode\":\"b\"}}",
+                "{\"type\":\"test.event\",\"msg\":{}}",
             }, request.Body.Split('\n'));
         }
 
@@ -96,7 +117,8 @@ namespace Unity.Licensing.Analytics.Tests
         public async Task EventsBeforeInitArePostedOnceAtInit()
         {
             using var collector = new Collector();
-            using var provider = Build(collector, "false");
+            var recorder = new Recorder();
+            using var provider = Build(collector, "false", b => b.WithCustomProviderConfiguration((_, _) => recorder));
             var correlationId = ActivityTraceId.CreateRandom();
             AnalyticService.SetupCaptureActivitiesBeforeInit("Tests.Analytics", correlationId);
 
@@ -107,9 +129,26 @@ namespace Unity.Licensing.Analytics.Tests
 
             var analytics = provider.InitAnalytics();
             Assert.Single(collector.Requests);
+            Assert.Equal(new[] { "early True" }, recorder.Seen);
             new TestSpan("test.event", "late").Send();
             await analytics.ForceFlush(5000);
             Assert.Equal(new[] { "early", "late" }, Modes(collector));
+        }
+
+        [Fact]
+        public void SpanExportedAtStopCarriesItsDuration()
+        {
+            using var collector = new Collector();
+            var recorder = new Recorder();
+            using var provider = Build(collector, "false", b => b.WithCustomProviderConfiguration((tracer, _) =>
+            {
+                tracer.AddProcessor(new SimpleActivityExportProcessor(recorder));
+                return recorder;
+            }));
+            provider.InitAnalytics();
+
+            new TestSpan("test.event", "a").Send();
+            Assert.Equal(new[] { "a True" }, recorder.Seen);
         }
 
         [Fact]

@@ -102,11 +102,12 @@ namespace Unity.Licensing.Analytics.Exporters
                 };
 
                 m_Logger.LogTrace($"Sending [{message.Method}] event to [{m_Configuration.BigQueryExportUrl}{message.RequestUri}]:\n{serialized}");
-                m_HttpClient.SendAsync(message).ConfigureAwait(false).GetAwaiter().GetResult();
+                m_HttpClient.SendAsync(message).ConfigureAwait(false).GetAwaiter().GetResult().EnsureSuccessStatusCode();
             }
             catch (Exception e)
             {
-                // Any exception thrown in the block above discards the whole batch as Failure.
+                // Any exception thrown in the block above, an error status included, discards the
+                // whole batch as Failure.
                 m_Logger.LogError(e.Message);
                 return ExportResult.Failure;
             }
@@ -181,8 +182,8 @@ namespace Unity.Licensing.Analytics.Exporters
             catch (Exception e)
             {
                 m_Logger.LogDebug($"Fallback serialization failed for key [{key}]: {e.Message}");
-                // default(JsonElement) has ValueKind Undefined, and the key keeps that value in
-                // the event.
+                // default(JsonElement) has ValueKind Undefined, and AnalyticDataFilter drops the
+                // key from the event.
                 return default;
             }
         }

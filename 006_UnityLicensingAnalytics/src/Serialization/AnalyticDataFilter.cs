@@ -13,15 +13,15 @@ namespace Unity.Licensing.Analytics.Serialization
     {
         /// <summary>
         /// Only keys named in the schema are kept, in schema order, and schema keys missing from
-        /// the data are skipped. For example, data {a:1, b:{c:2, d:3}, e:4} with schema {a, b:{c}}
-        /// gives {a:1, b:{c:2}}.
+        /// the data, or whose value could not be serialized (Undefined), are skipped. For example,
+        /// data {a:1, b:{c:2, d:3}, e:4} with schema {a, b:{c}} gives {a:1, b:{c:2}}.
         /// </summary>
         public static IDictionary<string, JsonElement> Filter(IDictionary<string, JsonElement> msgData, AnalyticSchema schema)
         {
             var dictionary = new Dictionary<string, JsonElement>();
             foreach (var propName in schema.Keys)
             {
-                if (msgData.TryGetValue(propName, out var value))
+                if (msgData.TryGetValue(propName, out var value) && value.ValueKind != JsonValueKind.Undefined)
                 {
                     var subSchema = schema[propName];
                     if (subSchema == null)
