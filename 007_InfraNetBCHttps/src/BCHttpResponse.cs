@@ -18,6 +18,7 @@ namespace Infra.Net.BCHttps
             this.responseUri = responseUri;
             this.tlsProtocol = tlsProtocol;
             this.headers = new WebHeaderCollection();
+            this.ContentLength = -1;
             ReadResponseHeaders(tlsProtocol.Stream);
             if (this.StatusCode != HttpStatusCode.OK && this.StatusCode != HttpStatusCode.Created 
                 && this.StatusCode != HttpStatusCode.Accepted)
@@ -85,9 +86,9 @@ namespace Infra.Net.BCHttps
                 chunked = true;
             }
             long? contentLengthToRead = null;
-            // A missing or zero Content-Length is treated as unknown, so the body is read until
-            // the connection ends.
-            if (this.ContentLength != 0)
+            // A missing Content-Length (-1) is treated as unknown, so the body is read until the
+            // connection ends.
+            if (this.ContentLength != -1)
             {
                 contentLengthToRead = this.ContentLength;
             }
@@ -140,7 +141,7 @@ namespace Infra.Net.BCHttps
                         {
                             long len = 0;
                             // NumberStyles.None accepts digits only; a signed or malformed length
-                            // is ignored and ContentLength stays 0.
+                            // is ignored and ContentLength stays -1.
                             if (long.TryParse(value, NumberStyles.None, CultureInfo.InvariantCulture, out len))
                             {
                                 this.ContentLength = len;

@@ -64,8 +64,8 @@ namespace Infra.Net.BCHttps
             this.CachePolicy = new RequestCachePolicy(RequestCacheLevel.Default);
             this.Headers = new WebHeaderCollection();
             // Host is added as an ordinary header because CreateRequestHeader writes out only what
-            // is in Headers.
-            Headers.Add("Host", requestUri.Host);
+            // is in Headers; the authority keeps a non-default port.
+            Headers.Add("Host", requestUri.Authority);
             HttpWebRequest originalRequest = (HttpWebRequest)HttpWebRequest.Create(uri);
             this.Proxy = originalRequest.Proxy;
             this.Method = originalRequest.Method;
@@ -204,49 +204,61 @@ namespace Infra.Net.BCHttps
                 isProxyConnection = true;
                 targetUri = Proxy.GetProxy(requestUri);
             }
-            // The socket is IPv4 only, so the first IPv4 address the host resolves to is used.
-            IPEndPoint endpoint = new IPEndPoint(Array.Find(Dns.GetHostAddresses(targetUri.Host), a => a.AddressFamily == AddressFamily.InterNetwork), targetUri.Port);
-            socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-            socket.Connect(endpoint);
+            // The socket takes IPv6 and IPv4 addresses alike, and each address the host resolves to
+            // is tried in turn; Timeout bounds every send and receive on it.
+            socket = new Socket(SocketType.Stream, ProtocolType.Tcp);
+            socket.SendTimeout = Timeout;
+            socket.ReceiveTimeout = Timeout;
+            socket.Connect(Dns.GetHostAddresses(targetUri.Host), targetUri.Port);
             // Separate read and write streams over one socket are what TlsClientProtocol's
-            // two-stream constructor expects.
-            NetworkStream writeStream = new NetworkStream(socket, FileAccess.Write);
-            NetworkStream readStream = new NetworkStream(socket, FileAccess.Read);
-            if (isProxyConnection)
+            // two-stream constructor expects; they own the socket, so closing the TLS connection
+            // closes it.
+            NetworkStream writeStream = new NetworkStream(socket, FileAccess.Write, true);
+            NetworkStream readStream = new NetworkStream(socket, FileAccess.Read, true);
+            // A failed tunnel or handshake closes the socket before the exception leaves.
+            try
             {
-                string LINE_TERMINATOR = "\r\n";
-                // The tunnel targets the real host and port while the TCP connection goes to the
-                // proxy; an empty line then ends the CONNECT request.
-                string connectString = "CONNECT " + requestUri.Host + ":" + requestUri.Port + " HTTP/1.1" + LINE_TERMINATOR;
-                WriteAscii(writeStream, connectString);
-                WriteAscii(writeStream, LINE_TERMINATOR);
-                byte[] responseEnd = Encoding.ASCII.GetBytes("\r\n\r\n");
-                // Reads the proxy reply up to the blank line, so the TLS handshake below starts on
-                // the first tunneled byte.
-                byte[] responseData = StreamHelper.ReadResponseUntilByteSequence(readStream, responseEnd);
-                string[] headerLines = Encoding.ASCII.GetString(responseData).Split(new string[] { LINE_TERMINATOR }, StringSplitOptions.RemoveEmptyEntries);
-                if (headerLines.Length == 0)
+                if (isProxyConnection)
                 {
-                    throw new WebException("Bad response received from proxy server", WebExceptionStatus.ReceiveFailure);
+                    string LINE_TERMINATOR = "\r\n";
+                    // The tunnel targets the real host and port while the TCP connection goes to the
+                    // proxy; an empty line then ends the CONNECT request.
+                    string connectString = "CONNECT " + requestUri.Host + ":" + requestUri.Port + " HTTP/1.1" + LINE_TERMINATOR;
+                    WriteAscii(writeStream, connectString);
+                    WriteAscii(writeStream, LINE_TERMINATOR);
+                    byte[] responseEnd = Encoding.ASCII.GetBytes("\r\n\r\n");
+                    // Reads the proxy reply up to the blank line, so the TLS handshake below starts on
+                    // the first tunneled byte.
+                    byte[] responseData = StreamHelper.ReadResponseUntilByteSequence(readStream, responseEnd);
+                    string[] headerLines = Encoding.ASCII.GetString(responseData).Split(new string[] { LINE_TERMINATOR }, StringSplitOptions.RemoveEmptyEntries);
+                    if (headerLines.Length == 0)
+                    {
+                        throw new WebException("Bad response received from proxy server", WebExceptionStatus.ReceiveFailure);
+                    }
+                    string[] statusHeaderTokens = headerLines[0].Split(new char[] { ' ' });
+                    string httpVersion = statusHeaderTokens[0];
+                    // A status line with fewer than two tokens or a non-numeric code throws here
+                    // rather than as a WebException.
+                    HttpStatusCode statusCode = (HttpStatusCode)int.Parse(statusHeaderTokens[1]);
+                    string statusDescription = string.Join(" ", statusHeaderTokens, 2, statusHeaderTokens.Length - 2);
+                    // Only 200, 201 and 202 count as an open tunnel.
+                    if (statusCode != HttpStatusCode.OK && statusCode != HttpStatusCode.Created && statusCode != HttpStatusCode.Accepted)
+                    {
+                        throw new WebException("Proxy server rejected request: " + ((int)statusCode) + " " + statusDescription, WebExceptionStatus.ReceiveFailure);
+                    }
                 }
-                string[] statusHeaderTokens = headerLines[0].Split(new char[] { ' ' });
-                string httpVersion = statusHeaderTokens[0];
-                // A status line with fewer than two tokens or a non-numeric code throws here
-                // rather than as a WebException.
-                HttpStatusCode statusCode = (HttpStatusCode)int.Parse(statusHeaderTokens[1]);
-                string statusDescription = string.Join(" ", statusHeaderTokens, 2, statusHeaderTokens.Length - 2);
-                // Only 200, 201 and 202 count as an open tunnel.
-                if (statusCode != HttpStatusCode.OK && statusCode != HttpStatusCode.Created && statusCode != HttpStatusCode.Accepted)
-                {
-                    throw new WebException("Proxy server rejected request: " + ((int)statusCode) + " " + statusDescription, WebExceptionStatus.ReceiveFailure);
-                }
+                SecureRandom rand = new SecureRandom();
+                tlsProtocol = new TlsClientProtocol(readStream, writeStream, rand);
+                // The request host, not the proxy host, is what the server certificate is checked
+                // against.
+                MyDefaultTlsClient client = new MyDefaultTlsClient(requestUri.Host);
+                tlsProtocol.Connect(client);
             }
-            SecureRandom rand = new SecureRandom();
-            tlsProtocol = new TlsClientProtocol(readStream, writeStream, rand);
-            // The request host, not the proxy host, is what the server certificate is checked
-            // against.
-            MyDefaultTlsClient client = new MyDefaultTlsClient(requestUri.Host);
-            tlsProtocol.Connect(client);
+            catch
+            {
+                socket.Close();
+                throw;
+            }
             if (!string.IsNullOrEmpty(this.ContentType))
             {
                 Headers["Content-Type"] = ContentType;

@@ -81,7 +81,7 @@ namespace Infra.Net.BCHttps
             else
             {
                 int bytesInChunk = this.internalChunkBufferLen - this.internalChunkBufferOffset;
-                if (bytesInChunk == 0)
+                if (bytesInChunk == 0 && !this.lastChunkRead)
                 {
                     // no bytes left in current chunk, read the next chunk size
                     byte[] sizeBytes = StreamHelper.ReadResponseUntilByteSequence(this.stream, crLf);
@@ -94,10 +94,11 @@ namespace Infra.Net.BCHttps
                     }
                     this.internalChunkBufferLen = size;
                     this.internalChunkBufferOffset = 0;
-                    // A zero-size chunk ends the body; two bytes are skipped assuming no trailer
-                    // headers follow.
+                    // A zero-size chunk ends the body, and later reads return 0; two bytes are
+                    // skipped assuming no trailer headers follow.
                     if (size == 0)
                     {
+                        this.lastChunkRead = true;
                         this.stream.ReadByte(); // \r
                         this.stream.ReadByte(); // \n
                     }
@@ -147,11 +148,11 @@ namespace Infra.Net.BCHttps
             {
                 this.stream.Write(buffer, offset, count);
             }
-            else
+            else if (count > 0)
             {
                 // Each Write becomes one chunk with a hex size, e.g. 300 bytes are sent as
-                // "12C\r\n" + data + "\r\n"; a zero-count write would emit the terminating chunk
-                // early.
+                // "12C\r\n" + data + "\r\n"; a zero-count write sends nothing, as a zero-size
+                // chunk would end the body.
                 byte[] sizeBytes = Encoding.ASCII.GetBytes(count.ToString("X"));
                 this.stream.Write(sizeBytes, 0, sizeBytes.Length);
                 this.stream.Write(crLf, 0, crLf.Length);
@@ -186,5 +187,6 @@ namespace Infra.Net.BCHttps
         private long bytesReadFromStream = 0;
         private int internalChunkBufferLen = 0;
         private int internalChunkBufferOffset = 0;
+        private bool lastChunkRead = false;
     }
 }

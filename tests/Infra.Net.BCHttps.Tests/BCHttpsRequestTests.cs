@@ -60,6 +60,13 @@ public class BCHttpsRequestTests
     }
 
     [Fact]
+    public void ContentLengthZero_GivesEmptyBody()
+    {
+        using WebResponse response = new BCHttpsRequest(new Uri(Url("/echo"))) { Method = "POST" }.GetResponse();
+        Assert.Equal("", Body(response));
+    }
+
+    [Fact]
     public void ErrorStatus_ThrowsWebExceptionWithResponse()
     {
         var e = Assert.Throws<WebException>(() => new BCHttpsRequest(new Uri(Url("/missing"))).GetResponse());
@@ -89,12 +96,12 @@ public class BCHttpsRequestTests
         Assert.Equal("Hello over BouncyCastle TLS", Body(response));
     }
 
-    /// <summary>Proxy on 127.0.0.1 that tunnels a CONNECT to the given local port, or answers 407 when it is 0.</summary>
-    static (WebProxy, Task<string>) StartProxy(int port)
+    /// <summary>Proxy on the given loopback address that tunnels a CONNECT to the given local port, or answers 407 when it is 0.</summary>
+    static (WebProxy, Task<string>) StartProxy(int port, string address = "127.0.0.1")
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
+        var listener = new TcpListener(IPAddress.Parse(address), 0);
         listener.Start();
-        return (new WebProxy("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port), Task.Run(async () =>
+        return (new WebProxy("http://" + address + ":" + ((IPEndPoint)listener.LocalEndpoint).Port), Task.Run(async () =>
         {
             using TcpClient client = await listener.AcceptTcpClientAsync();
             listener.Stop();
@@ -116,10 +123,11 @@ public class BCHttpsRequestTests
     [InlineData("localhost", "localhost", true)]
     [InlineData("www.example.test", "*.example.test", true)]
     [InlineData("a.www.example.test", "*.example.test", false)]
-    public void Proxy_TunnelsThroughConnect(string host, string certName, bool accepted)
+    [InlineData("localhost", "localhost", true, "[::1]")]
+    public void Proxy_TunnelsThroughConnect(string host, string certName, bool accepted, string proxyAddress = "127.0.0.1")
     {
         using var server = new TlsHttpServer(LocalCa.Leaf(certName));
-        var (proxy, seen) = StartProxy(server.Port);
+        var (proxy, seen) = StartProxy(server.Port, proxyAddress);
         var request = new BCHttpsRequest(new Uri("https://" + host + ":" + server.Port + "/hello")) { Proxy = proxy };
         if (accepted)
         {
