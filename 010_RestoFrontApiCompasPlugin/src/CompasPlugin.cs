@@ -29,6 +29,7 @@ namespace Resto.Front.Api.CompasPlugin
     {
         public void Dispose()
         {
+            server?.Stop();
             while (subscriptions.Count > 0)
             {
                 subscriptions.Pop().Dispose();
@@ -124,7 +125,7 @@ namespace Resto.Front.Api.CompasPlugin
             SslStream sslStream = new SslStream(client.GetStream(), false, valid);
             try
             {
-                sslStream.AuthenticateAsServer(this.serverCertificate, clientCertificateRequired: true, SslProtocols.Tls, checkCertificateRevocation: false);
+                sslStream.AuthenticateAsServer(this.serverCertificate, clientCertificateRequired: true, SslProtocols.Tls12, checkCertificateRevocation: false);
                 sslStream.ReadTimeout = 1000;
                 sslStream.WriteTimeout = 1000;
 
@@ -369,7 +370,12 @@ namespace Resto.Front.Api.CompasPlugin
 
                 var res_env = Encoding.UTF8.GetBytes(res_stg);
 
-                sslStream.Write(res_env);
+                // No reply can reach a client that failed the handshake or whose connection broke.
+                try
+                {
+                    sslStream.Write(res_env);
+                }
+                catch (Exception) { }
                 sslStream.Close();
                 client.Close();
             }
@@ -505,6 +511,7 @@ namespace Resto.Front.Api.CompasPlugin
             // "<EOF>" marker.
             byte[] buffer = new byte[2048];
             StringBuilder messageData = new StringBuilder();
+            Decoder decoder = Encoding.UTF8.GetDecoder();
             int bytes = -1;
             do
             {
@@ -513,7 +520,6 @@ namespace Resto.Front.Api.CompasPlugin
                     bytes = sslStream.Read(buffer, 0, buffer.Length);
                 }
                 catch (Exception) { break; }
-                Decoder decoder = Encoding.UTF8.GetDecoder();
                 char[] chars = new char[decoder.GetCharCount(buffer, 0, bytes)];
                 decoder.GetChars(buffer, 0, bytes, chars, 0);
                 messageData.Append(chars);

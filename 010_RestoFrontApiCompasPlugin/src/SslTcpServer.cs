@@ -10,6 +10,8 @@ namespace Resto.Front.Api.CompasPlugin
     {
         private readonly int backlog;
 
+        private TcpListener listener;
+
         public event Action<TcpClient> ProcessRequest;
 
         public SslTcpServer(int backlog)
@@ -20,13 +22,20 @@ namespace Resto.Front.Api.CompasPlugin
         // Listens on the port in the background and hands each accepted client to ProcessRequest on a pool thread.
         public void RunServer(int port)
         {
-            var listener = new TcpListener(IPAddress.Any, port);
+            listener = new TcpListener(IPAddress.Any, port);
             listener.Start(this.backlog);
             new Thread(() =>
             {
                 while (true)
                 {
-                    var client = listener.AcceptTcpClient();
+                    // Stop closes the listener: a waiting accept fails, a later one finds it not listening.
+                    TcpClient client;
+                    try
+                    {
+                        client = listener.AcceptTcpClient();
+                    }
+                    catch (SocketException) { return; }
+                    catch (InvalidOperationException) { return; }
                     ThreadPool.QueueUserWorkItem(_ =>
                     {
                         try
@@ -41,6 +50,12 @@ namespace Resto.Front.Api.CompasPlugin
                     });
                 }
             }) { IsBackground = true }.Start();
+        }
+
+        // Closes the listening socket; the background loop ends.
+        public void Stop()
+        {
+            listener?.Stop();
         }
     }
 }

@@ -172,7 +172,7 @@ namespace CompasHostExample
             using (var tcp = new TcpClient("127.0.0.1", port) { ReceiveTimeout = 10000 })
             using (var ssl = new SslStream(tcp.GetStream(), false, (s, c, chain, e) => c.GetCertHashString() == server.GetCertHashString()))
             {
-                ssl.AuthenticateAsClient("localhost", new X509CertificateCollection { certificate }, SslProtocols.Tls, false);
+                ssl.AuthenticateAsClient("localhost", new X509CertificateCollection { certificate }, SslProtocols.Tls12, false);
                 var body = Encoding.UTF8.GetBytes(json);
                 var head = Encoding.ASCII.GetBytes("POST / HTTP/1.0\r\nHost: localhost\r\nContent-Type: application/json\r\nContent-Length: " + body.Length + "\r\n\r\n");
                 ssl.Write(head.Concat(body).ToArray());

@@ -1,6 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Security.Authentication;
+using System.Threading;
 using CompasHostExample;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -16,13 +20,14 @@ namespace Resto.Front.Api.CompasPlugin.Tests
         public readonly string Dir = Path.Combine(Path.GetTempPath(), "compas-test-" + Guid.NewGuid().ToString("N"));
         public readonly Operations Ops = Program.Restaurant();
         public readonly Integration Integration = new Integration();
+        public readonly StringWriter Output = new StringWriter();
         public readonly CompasPlugin Plugin;
         public readonly CompasClient Client;
 
         public HostFixture()
         {
             Directory.CreateDirectory(Dir);
-            Plugin = Program.Start(Dir, Ops, Integration, TextWriter.Null);
+            Plugin = Program.Start(Dir, Ops, Integration, Output);
             Client = new CompasClient(Dir, "client");
         }
 
@@ -172,6 +177,30 @@ namespace Resto.Front.Api.CompasPlugin.Tests
             Program.MakeKeys(host.Dir, "stranger");
 
             AssertError(Post(new { action = "getTables" }, new CompasClient(host.Dir, "stranger")), "Неправильный сертификат клиента!");
+        }
+
+        [Fact]
+        public void AClientOfferingOnlyTls10IsRefused()
+        {
+            using (var tcp = new TcpClient("127.0.0.1", Properties.Settings.Default.Port))
+            using (var ssl = new SslStream(tcp.GetStream(), false, (s, c, chain, e) => true))
+                Assert.ThrowsAny<Exception>(() => ssl.AuthenticateAsClient("localhost", null, SslProtocols.Tls, false));
+        }
+
+        [Fact]
+        public void AClientThatLeavesBeforeTheHandshakeLeavesNoErrorInTheLog()
+        {
+            var start = host.Output.ToString().Length;
+            using (var tcp = new TcpClient("127.0.0.1", Properties.Settings.Default.Port))
+            {
+                tcp.Client.Shutdown(SocketShutdown.Send);
+                tcp.GetStream().Read(new byte[1], 0, 1);
+            }
+            Thread.Sleep(300);
+
+            var log = host.Output.ToString().Substring(start);
+            Assert.Contains("Authentication failed", log);
+            Assert.DoesNotContain("ERROR", log);
         }
 
         [Fact]
