@@ -36,8 +36,7 @@ namespace Resto.Front.Api.LorreTra
         public bool CanPaySilently(decimal sum, Guid? orderId, Guid paymentTypeId, IPaymentDataContext context)
         {
             PluginContext.Log.Info("CanPaySilently " + orderId);
-            // A null order id becomes an empty Guid for the lookup, but the cast further down
-            // throws on null.
+            // A null order id becomes an empty Guid for the lookup and is never paid silently.
             var data = LorreTra.Storage.GetData(orderId.GetValueOrDefault());
             if (LorreTra.CurrentScreen is IOrderPayScreen)
                 return false;
@@ -46,7 +45,7 @@ namespace Resto.Front.Api.LorreTra
                 PluginContext.Log.Info("TRUE");
                 return true;
             }
-            if (PluginContext.Operations.GetOrderById((Guid)orderId).ResultSum > 0 && !(LorreTra.CurrentScreen is IOrderPayScreen) && Settings.Default.use_cash_links && !string.IsNullOrEmpty(Settings.Default.default_cash_link))
+            if (orderId.HasValue && PluginContext.Operations.GetOrderById(orderId.Value).ResultSum > 0 && !(LorreTra.CurrentScreen is IOrderPayScreen) && Settings.Default.use_cash_links && !string.IsNullOrEmpty(Settings.Default.default_cash_link))
                 return true;
             else
                 return false;
@@ -100,7 +99,7 @@ namespace Resto.Front.Api.LorreTra
                     // bank order, so the item matches what the bank was asked to charge.
                     if (data != null && !data.fastfood)
                     {
-                        operationService.ChangePaymentItemSum(data.sum, 0, order.ResultSum, paymentItem, PluginContext.Operations.GetOrderById(order.Id), operationService.AuthenticateByPin("00000000")
+                        operationService.ChangePaymentItemSum(data.sum, 0, order.ResultSum, paymentItem, PluginContext.Operations.GetOrderById(order.Id), operationService.AuthenticateByPin(Settings.Default.change_sum_pin)
            );
                         break;
                     }
@@ -316,7 +315,7 @@ namespace Resto.Front.Api.LorreTra
                             else
                             {
                                 if (TaltatoErrorCodeHelper.NotOk(state_response.data?.ErrorCode))
-                                    throw new PaymentActionFailedException(Regex.Unescape((response.data?.message?.Replace("%", "\\") ?? "ERROR"))?.Replace('\u0010', ' '));
+                                    throw new PaymentActionFailedException(Regex.Unescape((state_response.data?.message?.Replace("%", "\\") ?? "ERROR"))?.Replace('\u0010', ' '));
                             }
                         }
 
@@ -350,12 +349,13 @@ namespace Resto.Front.Api.LorreTra
                                 PluginContext.Log.Info($"Failed on get order state after pay. Tries remain {tries}/{10}");
                         }
                         // If ten more tries all fail, the last reply from the polling loop is used
-                        // instead, which may be null if the loop ended before any reply.
+                        // instead, which is null if the loop ended before any reply; the bank order
+                        // is then cancelled as if unpaid.
                         state_response2 = state_response2 ?? state_response;
                         PluginContext.Log.Info("Failed on get order state after pay");
                     }
 
-                    if (state_response2.data.status == "ACWP")
+                    if (state_response2?.data.status == "ACWP")
                     {
                         data.status = OrderStatusEnum.PAID;
                         data.state = state_response2.data;
@@ -370,7 +370,7 @@ namespace Resto.Front.Api.LorreTra
                         }
                         return;
                     }
-                    else if (cancel && state_response2.data.status == "NTST" && Settings.Default.use_cash_links)
+                    else if (cancel && (state_response2 == null || state_response2.data.status == "NTST") && Settings.Default.use_cash_links)
                     {
                         SBP.CancelAndReturn(order.Id, out var error);
                     }
@@ -404,12 +404,17 @@ namespace Resto.Front.Api.LorreTra
             finally
             {
                 // Runs on every exit path so the stored order is never left marked as in process;
-                // the QR display is hidden at the same time.
+                // the QR display and the wait window are closed at the same time.
                 if (data?.payInProcess == true)
                 {
                     data.payInProcess = false;
                     LorreTra.Storage.Save();
                 }
+                if (viewManager != null)
+                    Application.Current.Dispatcher.Invoke(() =>
+                    {
+                        wait_window?.Close();
+                    });
                 Helper.Hide();
             }
         }

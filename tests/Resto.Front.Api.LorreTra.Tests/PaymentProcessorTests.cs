@@ -42,7 +42,8 @@ namespace Resto.Front.Api.LorreTra.Tests
         public PaymentProcessorTests(BankFixture fixture)
         {
             _bank = fixture.Bank;
-            _host.AddUser("Admin", "00000000");
+            _host.AddUser("Admin", "1234");
+            Settings.Default["change_sum_pin"] = "1234";
             Settings.Default["sbp_url"] = _bank.Url;
             Settings.Default["use_cash_links"] = false;
             Settings.Default["default_cash_link"] = "";
@@ -97,6 +98,14 @@ namespace Resto.Front.Api.LorreTra.Tests
                 _host.ShowScreen(new OrderPayScreen());
 
             Assert.Equal(expected, Processor.CanPaySilently(sum, order.Id, _sbp.Id, null));
+        }
+
+        [Fact]
+        public void CanPaySilently_WithoutOrderIsFalse()
+        {
+            _host.ShowScreen(new Screen());
+
+            Assert.False(Processor.CanPaySilently(100, null, _sbp.Id, null));
         }
 
         [Fact]

@@ -24,6 +24,10 @@ namespace Resto.Front.Api.LorreTra.Properties
         [ApplicationScopedSetting, DefaultSettingValue("")]
         public string default_cash_link { get { return (string)this["default_cash_link"]; } }
 
+        /// <summary>PIN of the user who changes the payment sum in OnPaymentAdded.</summary>
+        [ApplicationScopedSetting, DefaultSettingValue("00000000")]
+        public string change_sum_pin { get { return (string)this["change_sum_pin"]; } }
+
         [ApplicationScopedSetting, DefaultSettingValue("True")]
         public bool print_on_receipt_printer { get { return (bool)this["print_on_receipt_printer"]; } }
 

@@ -57,22 +57,29 @@ namespace Resto.Front.Api.LorreTra.Certificates.Vault
 		private static TimeSpan RequestTimeout = TimeSpan.FromSeconds(5);
 
 		/// <summary>
-		/// Cached for the life of the process. Once it is set, every secret request reuses it, and
-		/// the store is never asked again.
+		/// Cached until its lease runs out; the next secret request after that logs in again.
 		/// </summary>
 		public static string Token { get; private set; }
 
 		/// <summary>
-		/// Returns the cached token or logs in once to get one. It never returns null or empty; it
-		/// throws VaultCertificateException instead.
+		/// When the cached token's lease runs out; MaxValue for a token without a lease.
+		/// </summary>
+		private static DateTime TokenExpiry;
+
+		/// <summary>
+		/// Returns the cached token while its lease lasts, else logs in to get a new one. It never
+		/// returns null or empty; it throws VaultCertificateException instead.
 		/// </summary>
 		public static async Task<string> GetOrRefreshToken()
 		{
-			if (String.IsNullOrEmpty(Token))
+			if (String.IsNullOrEmpty(Token) || DateTime.UtcNow >= TokenExpiry)
 			{
 				// A null response or a missing auth block leaves Token empty, which the check
 				// below turns into an exception.
-				Token = (await AuthByRole())?.Auth?.ClientToken;
+				var auth = (await AuthByRole())?.Auth;
+				Token = auth?.ClientToken;
+				// A lease duration of 0 means the token does not expire.
+				TokenExpiry = auth?.LeaseDuration > 0 ? DateTime.UtcNow.AddSeconds(auth.LeaseDuration) : DateTime.MaxValue;
 
 				if (!String.IsNullOrEmpty(Token))
 					PluginContext.Log.Info($"Auth token updated from Vault");
@@ -247,24 +254,31 @@ namespace Resto.Front.Api.LorreTra.Certificates.Vault
 		}
 
 		/// <summary>
-		/// Each attempt gets a new HttpClient that is disposed afterwards. Only exceptions lead to
-		/// a retry; any HTTP status, including 5xx, is returned at once.
+		/// Each attempt gets a new HttpClient and a copy of the message, both disposed afterwards,
+		/// because a message can be sent only once. Only exceptions lead to a retry; any HTTP
+		/// status, including 5xx, is returned at once.
 		/// </summary>
 		private async static Task<HttpResponseMessage> SendRequestWithRetries(HttpRequestMessage message)
 		{
 			int retries = 0;
+			string body = message.Content == null ? null : await message.Content.ReadAsStringAsync();
 
 			while (retries < ReqRetries)
 			{
 				using (var httpClient = new HttpClient() { Timeout = RequestTimeout })
+				using (var attempt = new HttpRequestMessage(message.Method, message.RequestUri))
 				{
+					foreach (var header in message.Headers)
+						attempt.Headers.TryAddWithoutValidation(header.Key, header.Value);
+					if (body != null)
+						attempt.Content = new StringContent(body, Encoding.UTF8, "application/json");
 					try
 					{
 						// The counter is incremented before sending, so the log shows attempts
 						// starting at 1.
 						retries++;
 						
-						var response = await httpClient.SendAsync(message);
+						var response = await httpClient.SendAsync(attempt);
 
 						return response;
 					}

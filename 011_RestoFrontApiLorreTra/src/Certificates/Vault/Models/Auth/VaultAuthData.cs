@@ -7,7 +7,7 @@ namespace Resto.Front.Api.LorreTra.Certificates.Vault.Models.Auth
     public class VaultAuthData
     {
         /// <summary>
-        /// The only field read by the client. The rest are mapped for completeness.
+        /// Read by the client, with lease_duration. The rest are mapped for completeness.
         /// </summary>
         [JsonProperty("client_token")]
         public string ClientToken { get; set; }
@@ -25,7 +25,7 @@ namespace Resto.Front.Api.LorreTra.Certificates.Vault.Models.Auth
         public Dictionary<string, object> Metadata { get; set; }
 
         /// <summary>
-        /// Token lifetime in seconds. It is not used, so expiry is not tracked.
+        /// Token lifetime in seconds; the client logs in again once it has passed. 0 means no expiry.
         /// </summary>
         [JsonProperty("lease_duration")]
         public int LeaseDuration { get; set; }
