@@ -393,11 +393,6 @@ namespace Resto.Front.Api.LorreTra
             }
             catch (Exception ex)
             {
-                if (viewManager != null)
-                    Application.Current.Dispatcher.Invoke(() =>
-                    {
-                        wait_window?.Close();
-                    });
                 PluginContext.Log.Error(ex.ToString());
                 throw new PaymentActionFailedException(ex.Message);
             }
