@@ -52,10 +52,12 @@ namespace Resto.Front.Api.LorreTra.Tests
         {
             var generator = new RsaKeyPairGenerator();
             generator.Init(new KeyGenerationParameters(new SecureRandom(), 1024));
-            // Mono drops the private key of a certificate whose private exponent is shorter than the modulus.
+            // Mono drops the private key of a certificate whose private exponent is shorter than the modulus,
+            // or whose DP, DQ or QInv is shorter than a prime.
             AsymmetricCipherKeyPair keys;
-            do keys = generator.GenerateKeyPair();
-            while (((RsaPrivateCrtKeyParameters)keys.Private).Exponent.BitLength <= 1016);
+            RsaPrivateCrtKeyParameters key;
+            do key = (RsaPrivateCrtKeyParameters)(keys = generator.GenerateKeyPair()).Private;
+            while (key.Exponent.BitLength <= 1016 || key.DP.BitLength <= 504 || key.DQ.BitLength <= 504 || key.QInv.BitLength <= 504);
             var certGenerator = new X509V3CertificateGenerator();
             var name = new X509Name("CN=lorretra-client");
             certGenerator.SetSerialNumber(BigInteger.One);
