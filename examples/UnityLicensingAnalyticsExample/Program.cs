@@ -1,5 +1,5 @@
 // Sends two spans through the analytics pipeline to a collector on 127.0.0.1.
-// Usage: dotnet run --project examples/006_UnityLicensingAnalytics [-- COLLECTOR_URL]
+// Usage: dotnet run --project examples/UnityLicensingAnalyticsExample [-- COLLECTOR_URL]
 // Without a URL the collector stand-in is started in this process and prints what it gets.
 using System;
 using System.Collections.Generic;

@@ -16,7 +16,7 @@ public static class Program
     {
         if (args.Length != 1)
         {
-            Console.Error.WriteLine("usage: dotnet run --project examples/003_calvalorSDKFTP -- script.js");
+            Console.Error.WriteLine("usage: dotnet run --project examples/calvalor.SDK.FTP.Example -- script.js");
             return 2;
         }
         if (RuntimeInformation.ProcessArchitecture != Architecture.X64)
