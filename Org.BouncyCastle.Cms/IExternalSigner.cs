@@ -6,9 +6,7 @@ namespace Org.BouncyCastle.Cms
     public interface IExternalSigner
     {
         /// <summary>Apply the encryption with the private key pre-calculated hash.</summary>
-        /// <param name
-        ///="message"
-        /// >The message to be signed.</param>
+        /// <param name="message">The message to be signed.</param>
         /// <param name="hashAlgorithm">The hash algorithm OID that the message was hashed with.</param>
         /// <returns>The ASN.1 encoded object representing the signature block.</returns>
         byte[] ApplySignature(byte[] message, Oid hashAlgorithm);
