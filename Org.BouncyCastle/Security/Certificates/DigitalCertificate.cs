@@ -28,7 +28,6 @@ namespace Org.BouncyCastle.Security.Certificates
                 throw new CryptographicException("The private key for this certificate was not found.");
             try
             {
-                RSACryptoServiceProvider testPrivateKey = new RSACryptoServiceProvider();
                 // Throws when the key is not an RSA CSP key, since the cast yields null; that
                 // exception selects the CMS path below.
                 return (certificate.PrivateKey as RSACryptoServiceProvider).SignData(
@@ -54,11 +53,11 @@ namespace Org.BouncyCastle.Security.Certificates
                     // The encoded CMS is reparsed with Bouncy Castle to read the signer's
                     // signature bytes.
                     CmsSignedData signedData = new CmsSignedData(signedCms.Encode());
-                    SignerInformationStore s = signedData.GetSignerInfos();
+                    SignerInformationStore signerInfos = signedData.GetSignerInfos();
                     SignerInformation si = null;
                     exLine = "5";
                     // Exactly one signer was added above, so the first entry is the one.
-                    foreach (SignerInformation signerInformation in s.GetSigners())
+                    foreach (SignerInformation signerInformation in signerInfos.GetSigners())
                     {
                         si = signerInformation;
                         break;
