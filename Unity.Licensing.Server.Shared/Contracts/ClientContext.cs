@@ -20,12 +20,8 @@ namespace Unity.Licensing.Server.Shared.Contracts
                 // A dictionary that is passed in is stored as is, so later changes to it show
                 // through the read-only view. Any other value is copied, and null becomes an empty
                 // dictionary, so the getter never returns null after a set.
-                m_EntitlementContext = (value as IDictionary<string, string> ??
-                                        new Dictionary<string, string>(value ??
-                                                                       Enumerable
-                                                                           .Empty<
-                                                                               KeyValuePair<string,
-                                                                                   string>>()));
+                m_EntitlementContext = value as IDictionary<string, string> ??
+                                       new Dictionary<string, string>(value ?? Enumerable.Empty<KeyValuePair<string, string>>());
                 // The wrapper shares storage with m_EntitlementContext, so AddContext and
                 // RemoveContext show through EntitlementContext.
                 m_ReadonlyEntitlementContext = new ReadOnlyDictionary<string, string>(m_EntitlementContext);
