@@ -105,7 +105,7 @@ namespace Unity.Licensing.Server.Shared.Contracts
         public override string ToString()
         {
             // Prints "[]" when the context is null, otherwise for example "[user=a, machine=b]".
-            return "[" + string.Join(", ", EntitlementContext?.Select(kv => kv.Key + "=" + kv.Value) ?? System.Array.Empty<string>()) +"]";
+            return "[" + string.Join(", ", EntitlementContext?.Select(kv => kv.Key + "=" + kv.Value) ?? Array.Empty<string>()) + "]";
         }
     }
 }
