@@ -45,9 +45,8 @@ namespace Infra.Net.BCHttps
                 // failure apply.
                 using (Stream libStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(typeof(lib.Lib), libName + ".dll"))
                 {
-                    Assembly asm2 = Assembly.Load(new BinaryReader(libStream).ReadBytes((int)libStream.Length));
-                    libs[libName] = asm2;
-                    asm = asm2;
+                    asm = Assembly.Load(new BinaryReader(libStream).ReadBytes((int)libStream.Length));
+                    libs[libName] = asm;
                 }
             }
             catch { }
