@@ -384,10 +384,10 @@ namespace Infra.Net.BCHttps
         /// Builds the request line and headers as ASCII, ending with a blank line; non-ASCII
         /// characters become '?'.
         /// </summary>
-        private byte[] CreateRequestHeader(string method, string addresss, WebHeaderCollection headers)
+        private byte[] CreateRequestHeader(string method, string address, WebHeaderCollection headers)
         {
             StringBuilder builder = new StringBuilder();
-            builder.Append(method).Append(" ").Append(addresss).Append(" HTTP/1.1").Append("\r\n");
+            builder.Append(method).Append(" ").Append(address).Append(" HTTP/1.1").Append("\r\n");
             foreach (string name in headers.Keys)
             {
                 string value = headers[name];
