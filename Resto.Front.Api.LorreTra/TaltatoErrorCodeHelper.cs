@@ -8,11 +8,11 @@ namespace Resto.Front.Api.LorreTra
     {
         public static bool IsTimeout(string errorCode)
         {
-            return errorCode == "8";
+            return errorCode == Consts.TaltatoErrorCodes.RESPONSE_TIMEOUT_RETRY;
         }
         public static bool IsOk(string errorCode)
         {
-            return errorCode == "0";
+            return errorCode == Consts.TaltatoErrorCodes.OK;
         }
 
         public static bool NotOk(string errorCode)
@@ -22,7 +22,7 @@ namespace Resto.Front.Api.LorreTra
 
         public static bool IsInternalError(string errorCode)
         {
-            return errorCode == "-1" || errorCode == "1";
+            return errorCode == Consts.TaltatoErrorCodes.INTERNAL_ERROR || errorCode == Consts.TaltatoErrorCodes.INTERNAL_ERROR_1;
         }
 
         public static bool IsOkOrInternalError(string errorCode) { 
@@ -32,7 +32,7 @@ namespace Resto.Front.Api.LorreTra
         public static bool NeedRetry(string errorCode)
         {
             // Code "8" counts both as a timeout and as retryable.
-            return errorCode == "9" || errorCode == "8";
+            return errorCode == Consts.TaltatoErrorCodes.IDENTIFICATION_ERROR_RETRY || errorCode == Consts.TaltatoErrorCodes.RESPONSE_TIMEOUT_RETRY;
         }
     }
 }
