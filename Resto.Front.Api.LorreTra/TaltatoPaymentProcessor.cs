@@ -280,7 +280,7 @@ namespace Resto.Front.Api.LorreTra
                     StateResponse state_response = null;
                     // Only consecutive failures count; the budget is ten failed status requests,
                     // and a reply of any kind does not refill it.
-                    var tries = 10;
+                    var tries = Consts.Operation.MAX_RETRY_GET_STATE_REQUEST;
 
                     // First status check is delayed by first_interval and later ones by
                     // fastfood_interval, both read from settings in milliseconds.
@@ -291,7 +291,7 @@ namespace Resto.Front.Api.LorreTra
                         state_response = SBP.GetState(new StateRequest { qrcId = response.data.qrcId, payrrn = response.data.payrrn });
                         if (state_response == null)
                         {
-                            PluginContext.Log.Info($"Failed on get order state. Tries remain {tries}/{10}");
+                            PluginContext.Log.Info($"Failed on get order state. Tries remain {tries}/{Consts.Operation.MAX_RETRY_GET_STATE_REQUEST}");
                             tries--;
                             if (tries <= 0)
                             {
@@ -337,7 +337,7 @@ namespace Resto.Front.Api.LorreTra
                     // while the customer is already paying; the payment counts as paid only if
                     // this final reply says ACWP.
                     var state_response2 = SBP.GetState(new StateRequest { qrcId = response.data.qrcId, payrrn = response.data.payrrn });
-                    tries = 10;
+                    tries = Consts.Operation.MAX_RETRY_GET_STATE_REQUEST;
                     if (state_response2 == null)
                     {
                         for (; tries > 0; tries--)
@@ -346,7 +346,7 @@ namespace Resto.Front.Api.LorreTra
                             if (state_response2 != null)
                                 break;
                             else
-                                PluginContext.Log.Info($"Failed on get order state after pay. Tries remain {tries}/{10}");
+                                PluginContext.Log.Info($"Failed on get order state after pay. Tries remain {tries}/{Consts.Operation.MAX_RETRY_GET_STATE_REQUEST}");
                         }
                         // If ten more tries all fail, the last reply from the polling loop is used
                         // instead, which is null if the loop ended before any reply; the bank order
