@@ -143,7 +143,7 @@ namespace Resto.Front.Api.LorreTra
                 PluginContext.Log.Info("Pay order " + order.Id);
 
                 QrResponse response = null;
-                data = LorreTra.Storage.GetData(order.Id); ;
+                data = LorreTra.Storage.GetData(order.Id);
                 if (data != null)
                 {
                     data.payInProcess = true;
@@ -448,7 +448,7 @@ namespace Resto.Front.Api.LorreTra
             try
             {
                 PluginContext.Log.Info("Return order " + orderId);
-                if (!orderId.HasValue || LorreTra.Storage.GetData((Guid)orderId) == null)
+                if (!orderId.HasValue || LorreTra.Storage.GetData(orderId.Value) == null)
                 {
                     throw new PaymentActionFailedException("Отсутвуют данные для возврата");
                 }
