@@ -239,16 +239,16 @@ namespace Resto.Front.Api.LorreTra
                 if (response != null)
                 {
                     var doc = new XElement("doc");
-                    var docip = new XElement(Settings.Default.before_qr_size);
-                    docip.Add(new XElement("center", Settings.Default.before_qr_text));
-                    var docim = new XElement(Settings.Default.after_qr_size);
-                    docim.Add(new XElement("center", Settings.Default.after_qr_text));
+                    var beforeQr = new XElement(Settings.Default.before_qr_size);
+                    beforeQr.Add(new XElement("center", Settings.Default.before_qr_text));
+                    var afterQr = new XElement(Settings.Default.after_qr_size);
+                    afterQr.Add(new XElement("center", Settings.Default.after_qr_text));
 
-                    doc.Add(docip);
-                    var docq = new XElement("qrcode", response.qr);
-                    docq.SetAttributeValue("size", Settings.Default.qrsize);
-                    doc.Add(docq);
-                    doc.Add(docim);
+                    doc.Add(beforeQr);
+                    var qrCode = new XElement("qrcode", response.qr);
+                    qrCode.SetAttributeValue("size", Settings.Default.qrsize);
+                    doc.Add(qrCode);
+                    doc.Add(afterQr);
 
                     if (data == null)
                     {
