@@ -336,14 +336,14 @@ namespace Resto.Front.Api.LorreTra
                     // The status is queried once more after polling, because a cancel may arrive
                     // while the customer is already paying; the payment counts as paid only if
                     // this final reply says ACWP.
-                    var state_response2 = SBP.GetState(new StateRequest { qrcId = response.data.qrcId, payrrn = response.data.payrrn });
+                    var final_state_response = SBP.GetState(new StateRequest { qrcId = response.data.qrcId, payrrn = response.data.payrrn });
                     tries = Consts.Operation.MAX_RETRY_GET_STATE_REQUEST;
-                    if (state_response2 == null)
+                    if (final_state_response == null)
                     {
                         for (; tries > 0; tries--)
                         {
-                            state_response2 = SBP.GetState(new StateRequest { qrcId = response.data.qrcId, payrrn = response.data.payrrn });
-                            if (state_response2 != null)
+                            final_state_response = SBP.GetState(new StateRequest { qrcId = response.data.qrcId, payrrn = response.data.payrrn });
+                            if (final_state_response != null)
                                 break;
                             else
                                 PluginContext.Log.Info($"Failed on get order state after pay. Tries remain {tries}/{Consts.Operation.MAX_RETRY_GET_STATE_REQUEST}");
@@ -351,14 +351,14 @@ namespace Resto.Front.Api.LorreTra
                         // If ten more tries all fail, the last reply from the polling loop is used
                         // instead, which is null if the loop ended before any reply; the bank order
                         // is then cancelled as if unpaid.
-                        state_response2 = state_response2 ?? state_response;
+                        final_state_response = final_state_response ?? state_response;
                         PluginContext.Log.Info("Failed on get order state after pay");
                     }
 
-                    if (state_response2?.data.status == "ACWP")
+                    if (final_state_response?.data.status == "ACWP")
                     {
                         data.status = OrderStatusEnum.PAID;
-                        data.state = state_response2.data;
+                        data.state = final_state_response.data;
                         LorreTra.Storage.Save();
                         // The bank order is saved as paid first; if the cashier had cancelled, the
                         // money is refunded and the payment still fails.
@@ -370,7 +370,7 @@ namespace Resto.Front.Api.LorreTra
                         }
                         return;
                     }
-                    else if (cancel && (state_response2 == null || state_response2.data.status == "NTST") && Settings.Default.use_cash_links)
+                    else if (cancel && (final_state_response == null || final_state_response.data.status == "NTST") && Settings.Default.use_cash_links)
                     {
                         SBP.CancelAndReturn(order.Id, out var error);
                     }
