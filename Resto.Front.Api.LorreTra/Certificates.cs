@@ -51,12 +51,12 @@ namespace Resto.Front.Api.LorreTra
 
             AsymmetricKeyParameter keyParams;
             var reader = new PemReader(new StringReader(File.ReadAllText(privatePemPath)));
-            var ojbectPem = reader.ReadObject();
+            var pemObject = reader.ReadObject();
             // A PEM holding only a private key yields key parameters, while a traditional RSA PEM
             // yields a key pair whose private half is used.
-            if (ojbectPem is RsaPrivateCrtKeyParameters)
+            if (pemObject is RsaPrivateCrtKeyParameters)
             {
-                keyParams = ojbectPem as RsaPrivateCrtKeyParameters;
+                keyParams = pemObject as RsaPrivateCrtKeyParameters;
                 RSA rsa = DotNetUtilities.ToRSA(keyParams as RsaPrivateCrtKeyParameters);
                 // Attaching the private key lets the certificate be used for client
                 // authentication.
@@ -64,7 +64,7 @@ namespace Resto.Front.Api.LorreTra
             }
             else
             {
-                var keyPair = ojbectPem as AsymmetricCipherKeyPair;
+                var keyPair = pemObject as AsymmetricCipherKeyPair;
                 RSA rsa = DotNetUtilities.ToRSA(keyPair.Private as RsaPrivateCrtKeyParameters);
                 x509 = x509.CopyWithPrivateKey(rsa);
             }
