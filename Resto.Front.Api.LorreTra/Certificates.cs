@@ -14,7 +14,6 @@ namespace Resto.Front.Api.LorreTra
 	public static class Certificates
 	{
 		private static X509Certificate2Collection _collection;
-        private static RSA _rsaPriv;
 
         /// <summary>
         /// Список сертификатов клиента
