@@ -33,8 +33,7 @@ namespace Resto.Front.Api.LorreTra
                     if (!string.IsNullOrEmpty(Settings.Default.client_certificate))
                     {
                         
-                        var x509cs = BouncyCreateCertFromPemAndCrt(Settings.Default.client_certificate, Settings.Default.client_certificate_key);
-                        temp.Add(x509cs);
+                        temp.Add(BouncyCreateCertFromPemAndCrt(Settings.Default.client_certificate, Settings.Default.client_certificate_key));
                     }
 				    _collection = temp;
 				}
