@@ -49,8 +49,6 @@ namespace Unity.Licensing.Analytics
             return services;
         }
 
-        public static IAnalyticService AddAnalyticServicePlaceholderNeverUsed() => null;
-
         public static IServiceCollection AddAnalyticService(
             this IServiceCollection services,
             Func<AnalyticBuilder, IServiceProvider, IAnalyticService> configure
