@@ -14,12 +14,12 @@ namespace Unity.Licensing.Analytics
             Func<AnalyticBuilder, IServiceProvider, AnalyticBuilder> configure)
         {
             // This name must match the CreateClient call below.
-            services.AddHttpClient("HttpAnalyticsSink", config =>
+            services.AddHttpClient("HttpAnalyticsSink", client =>
             {
-                config.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("*/*"));
-                config.DefaultRequestHeaders.AcceptEncoding.Add(new StringWithQualityHeaderValue("gzip"));
-                config.DefaultRequestHeaders.AcceptEncoding.Add(new StringWithQualityHeaderValue("deflate"));
-                config.DefaultRequestHeaders.TryAddWithoutValidation("Content-Type", "application/json; charset=utf-8");
+                client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("*/*"));
+                client.DefaultRequestHeaders.AcceptEncoding.Add(new StringWithQualityHeaderValue("gzip"));
+                client.DefaultRequestHeaders.AcceptEncoding.Add(new StringWithQualityHeaderValue("deflate"));
+                client.DefaultRequestHeaders.TryAddWithoutValidation("Content-Type", "application/json; charset=utf-8");
             });
 
             // configure runs once, when the builder is first resolved.
