@@ -142,7 +142,7 @@ namespace Unity.Licensing.Analytics
             return Task.Run(() => m_TracerProvider?.ForceFlush(timeoutMilliseconds) ?? true);
         }
 
-        public bool ShutDown(int timeoutMilliseconds = -1)
+        public bool ShutDown(int timeoutMilliseconds = Timeout.Infinite)
         {
             return FlushAndShutDown(timeoutMilliseconds);
         }
@@ -193,7 +193,7 @@ namespace Unity.Licensing.Analytics
             }
         }
 
-        public bool FlushAndShutDown(int timeoutMilliseconds = -1)
+        public bool FlushAndShutDown(int timeoutMilliseconds = Timeout.Infinite)
         {
             // Ends the activity current in this context so it reaches the processors before the
             // flush.

@@ -6,6 +6,6 @@ namespace Unity.Licensing.Analytics
     public interface IAnalyticService
     {
         Task<bool> ForceFlush(int timeoutMilliseconds = Timeout.Infinite);
-        bool ShutDown(int timeoutMilliseconds = -1);
+        bool ShutDown(int timeoutMilliseconds = Timeout.Infinite);
     }
 }
