@@ -90,7 +90,7 @@ namespace Unity.Licensing.Analytics
                 var aggregatedActivities = new Batch<Activity>(preInitActivities, preInitActivities.Length);
 
                 if (aggregatedActivities.Count > 0)
-                    exporter.Export(ref aggregatedActivities);
+                    exporter.Export(in aggregatedActivities);
             }
 
             foreach (var activity in preInitActivities ?? Array.Empty<Activity>())
