@@ -61,9 +61,9 @@ namespace Unity.Licensing.Analytics
 
             // bool.TryParse accepts "true" or "false" in any case, with surrounding whitespace.
             // Values such as "1" or "yes" fall back to the default.
-            var boolValue = bool.TryParse(m_Config[key], out bool value);
+            var isParsed = bool.TryParse(m_Config[key], out bool value);
 
-            if (!boolValue)
+            if (!isParsed)
             {
                 return defaultValue;
             }
@@ -79,9 +79,9 @@ namespace Unity.Licensing.Analytics
             }
 
             // Any value int.TryParse accepts is returned as is, including 0 and negative numbers.
-            var intValue = int.TryParse(m_Config[key], out int value);
+            var isParsed = int.TryParse(m_Config[key], out int value);
 
-            if (!intValue)
+            if (!isParsed)
             {
                 return defaultValue;
             }
