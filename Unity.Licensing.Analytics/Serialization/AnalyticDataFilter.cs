@@ -80,9 +80,9 @@ namespace Unity.Licensing.Analytics.Serialization
                 writer.WriteEndObject();
             }
             ms.Position = 0;
-            using var reader = JsonDocument.Parse(ms);
+            using var document = JsonDocument.Parse(ms);
             // Cloned because the document is disposed on return.
-            return reader.RootElement.Clone();
+            return document.RootElement.Clone();
         }
         
         static JsonElement ConvertArrayToJsonElement(List<JsonElement> elements)
@@ -98,8 +98,8 @@ namespace Unity.Licensing.Analytics.Serialization
                 writer.WriteEndArray();
             }
             ms.Position = 0;
-            using var reader = JsonDocument.Parse(ms);
-            return reader.RootElement.Clone();
+            using var document = JsonDocument.Parse(ms);
+            return document.RootElement.Clone();
         }
     }
 }
