@@ -147,7 +147,7 @@ namespace Unity.Licensing.Analytics.Exporters
             }, m_BigQueryExporterJsonContext.BigqueryAnalyticHeader);
         }
 
-        private BigQueryExporter.AnalyticData CreateAnalyticData(Activity activity, CompositeJsonContext context, AnalyticSchema schema)
+        private AnalyticData CreateAnalyticData(Activity activity, CompositeJsonContext context, AnalyticSchema schema)
         {
             var originalEvent = new Dictionary<string, JsonElement>();
             foreach (var tagObject in activity.TagObjects)
