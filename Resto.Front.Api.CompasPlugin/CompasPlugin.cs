@@ -452,7 +452,7 @@ namespace Resto.Front.Api.CompasPlugin
                     status = order.Status.ToString(),
                     totalsum = order.ResultSum,
                     guest = order.Guests.FirstOrDefault()?.Name ?? "",
-                    products = this.GetOrderProducts(order.Items.Where(a => a is IOrderProductItem).Select(a => (IOrderProductItem)a as IOrderProductItem).ToList()),
+                    products = this.GetOrderProducts(order.Items.Where(a => a is IOrderProductItem).Select(a => (IOrderProductItem)a).ToList()),
                     is_banquet = order.IsBanquetOrder,
                     waiter_name = order.Waiter?.Name,
                     water_id = order.Waiter?.Id
