@@ -57,8 +57,7 @@ namespace Resto.Front.Api.CompasPlugin
             catch (WebException ex)
             {
                 PluginContext.Log.Error(ex.ToString());
-                var tmp = new StreamReader(ex.Response.GetResponseStream()).ReadToEnd();
-                PluginContext.Log.Error(tmp);
+                PluginContext.Log.Error(new StreamReader(ex.Response.GetResponseStream()).ReadToEnd());
             }
             catch (Exception ex)
             {
