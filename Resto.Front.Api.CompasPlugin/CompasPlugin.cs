@@ -80,7 +80,6 @@ namespace Resto.Front.Api.CompasPlugin
             var res = v.ShowChooserPopup("Выберите стол для печати", tables.Select(a => a.Value).ToList());
             if (res == -1) return;
             var link = tables.Select(a => a.Key).ToList()[res];
-            IReceiptPrinter p = rp;
 
             {
                 var slip = new ReceiptSlip()
@@ -92,7 +91,7 @@ namespace Resto.Front.Api.CompasPlugin
                                     new XElement("np")
                                    )// doc
                 };
-                p.Print(slip);
+                rp.Print(slip);
             }
         }
 
