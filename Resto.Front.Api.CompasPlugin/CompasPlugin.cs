@@ -409,11 +409,11 @@ namespace Resto.Front.Api.CompasPlugin
 
                     var cert = DotNetUtilities.FromX509Certificate(certificate);
 
-                    var ri = PublicKeyFactory.CreateKey(key) as Org.BouncyCastle.Crypto.Parameters.RsaKeyParameters;
+                    var allowedKey = PublicKeyFactory.CreateKey(key) as Org.BouncyCastle.Crypto.Parameters.RsaKeyParameters;
 
-                    var cd = cert.GetPublicKey() as Org.BouncyCastle.Crypto.Parameters.RsaKeyParameters;
+                    var clientKey = cert.GetPublicKey() as Org.BouncyCastle.Crypto.Parameters.RsaKeyParameters;
 
-                    if (ri.Exponent.CompareTo(cd.Exponent) == 0 && ri.Modulus.CompareTo(cd.Modulus) == 0)
+                    if (allowedKey.Exponent.CompareTo(clientKey.Exponent) == 0 && allowedKey.Modulus.CompareTo(clientKey.Modulus) == 0)
                     {
                         PluginContext.Log.Info("Checking client certificate OK");
                         return true;
