@@ -326,13 +326,13 @@ namespace Resto.Front.Api.CompasPlugin
                 sb.Append(Environment.NewLine);
                 sb.Append(body);
 
-                var res_stg = sb.ToString();
+                var reply = sb.ToString();
 
-                PluginContext.Log.Info(res_stg);
+                PluginContext.Log.Info(reply);
 
-                var res_env = Encoding.UTF8.GetBytes(res_stg);
+                var replyBytes = Encoding.UTF8.GetBytes(reply);
 
-                sslStream.Write(res_env);
+                sslStream.Write(replyBytes);
                 sslStream.Flush();
             }
             catch (Exception e)
@@ -362,16 +362,16 @@ namespace Resto.Front.Api.CompasPlugin
                 sb.Append(Environment.NewLine);
                 sb.Append(body);
 
-                var res_stg = sb.ToString();
+                var reply = sb.ToString();
 
-                PluginContext.Log.Info(res_stg);
+                PluginContext.Log.Info(reply);
 
-                var res_env = Encoding.UTF8.GetBytes(res_stg);
+                var replyBytes = Encoding.UTF8.GetBytes(reply);
 
                 // No reply can reach a client that failed the handshake or whose connection broke.
                 try
                 {
-                    sslStream.Write(res_env);
+                    sslStream.Write(replyBytes);
                 }
                 catch (Exception) { }
                 sslStream.Close();
