@@ -25,7 +25,7 @@ namespace calvalor.SDK.FTP.Internal.Factory
         /// </summary>
         public static void AppendModuleContext(IDictionary<string, object> map, Dictionary<string, object> parameters)
         {
-            AppendModulaHostTypeMap(map);
+            AppendModuleHostTypeMap(map);
         }
 
         private static void AddGlobalSDKHostClasses(ISDKReceiver receiver)
@@ -40,7 +40,7 @@ namespace calvalor.SDK.FTP.Internal.Factory
         /// Assigning through the indexer replaces any existing entry with the same key, so repeated
         /// calls do not throw.
         /// </summary>
-        private static IDictionary<string, object> AppendModulaHostTypeMap(IDictionary<string, object> map = null)
+        private static IDictionary<string, object> AppendModuleHostTypeMap(IDictionary<string, object> map = null)
         {
             // A new dictionary is made only when no map is passed. In that case the result exists
             // only in the return value.
