@@ -92,8 +92,6 @@ namespace calvalor.SDK.FTP
         {
             if (uris == null)
                 return string.Empty;
-            var urisList = uris.Where(x => !string.IsNullOrWhiteSpace(x));
-            var lastIndex = urisList.Count() - 1;
 
             // The leading "/" is always lost here, so a combined path is relative. The server
             // resolves it against the working directory that EnsureConnected sets, not against the

@@ -108,10 +108,7 @@ namespace calvalor.SDK.FTP
             if (uris == null)
                 return string.Empty;
 
-            // Both counting and joining enumerate this query, so the filter runs more than once.
-            // It holds no state, so that has no effect.
             var checkedUris = uris.Where(x => !string.IsNullOrWhiteSpace(x));
-            var checkedUrisCount = checkedUris.Count() - 1;
             var combinedDirPath = string.Join("/", checkedUris
                 .Where(x => !string.IsNullOrWhiteSpace(x))
                 .Select((x, i) =>
