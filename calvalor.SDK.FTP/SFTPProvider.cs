@@ -315,10 +315,10 @@ namespace calvalor.SDK.FTP
 
             // The typed array's memory is valid only inside the direct-access callback, so its bytes
             // are copied there before the upload reads them on another thread.
-            using (var memoryStream = ((IArrayBufferView)bytes).InvokeWithDirectAccess(ptr =>
+            using (var memoryStream = bytes.InvokeWithDirectAccess(ptr =>
             {
                 var copy = new MemoryStream();
-                CreateUnmanagedMemoryStream(ptr, (long)((IArrayBufferView)bytes).Size).CopyTo(copy);
+                CreateUnmanagedMemoryStream(ptr, (long)bytes.Size).CopyTo(copy);
                 copy.Position = 0;
                 return copy;
             }))
