@@ -542,8 +542,7 @@ namespace calvalor.SDK.FTP
                 // without a filter every file is kept.
                 if (internalFunc != null)
                 {
-                    var useIn = internalFunc(jsFileInfo);
-                    if (!useIn)
+                    if (!internalFunc(jsFileInfo))
                         continue;
                 }
 
