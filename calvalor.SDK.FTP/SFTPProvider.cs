@@ -25,14 +25,14 @@ namespace calvalor.SDK.FTP
         #region Private Fields
 
         private SFTPConnectionSettings _connectionSettings;
-        private SftpClient _ftpClient;
+        private SftpClient _sftpClient;
         private string _workingDirectory;
 
         private string _serverWorkingDirectory
         {
             get
             {
-                return CombineUri(_ftpClient.WorkingDirectory, _workingDirectory);
+                return CombineUri(_sftpClient.WorkingDirectory, _workingDirectory);
             }
         }
 
@@ -50,11 +50,11 @@ namespace calvalor.SDK.FTP
             // Without a configured port the library's default constructor is used. With one, the
             // value is passed on as is, so the "?? 22" is never reached.
             if (connectionSettings.port != null)
-                _ftpClient = new SftpClient(connectionSettings.host, connectionSettings.port ?? 22, connectionSettings.username, connectionSettings.password);
+                _sftpClient = new SftpClient(connectionSettings.host, connectionSettings.port ?? 22, connectionSettings.username, connectionSettings.password);
             else
-                _ftpClient = new SftpClient(connectionSettings.host, connectionSettings.username, connectionSettings.password);
+                _sftpClient = new SftpClient(connectionSettings.host, connectionSettings.username, connectionSettings.password);
 
-            _ftpClient.OperationTimeout = TimeSpan.FromMilliseconds(connectionSettings.readTimeout);
+            _sftpClient.OperationTimeout = TimeSpan.FromMilliseconds(connectionSettings.readTimeout);
 
             // The read timeout setting is in milliseconds and applies to each SFTP operation, not
             // to a whole transfer.
@@ -84,8 +84,8 @@ namespace calvalor.SDK.FTP
         /// </summary>
         private async Task EnsureConnectedAsync()
         {
-            if (!_ftpClient.IsConnected)
-                await _ftpClient.ConnectAsync(default);
+            if (!_sftpClient.IsConnected)
+                await _sftpClient.ConnectAsync(default);
         }
 
         /// <summary>
@@ -161,11 +161,11 @@ namespace calvalor.SDK.FTP
 
             using (var stream = new MemoryStream())
             {
-                _ftpClient.DownloadFile(relativeSourcePath, stream, null);
+                _sftpClient.DownloadFile(relativeSourcePath, stream, null);
                 // The download leaves the stream positioned at its end. Without rewinding, the
                 // upload would send zero bytes.
                 stream.Position = 0;
-                _ftpClient.UploadFile(stream, relativeTargetPath, allowOverwrite, null);
+                _sftpClient.UploadFile(stream, relativeTargetPath, allowOverwrite, null);
             }
         }
 
@@ -202,24 +202,24 @@ namespace calvalor.SDK.FTP
             // gives an empty string here.
             var targetPathElements = targetFilePath.Split('/');
             var targetDirectory = string.Join("/", targetPathElements.Take(targetPathElements.Length - 1));
-            if (targetDirectory.Length > 0 && !_ftpClient.Exists(GetPath(targetDirectory)))
+            if (targetDirectory.Length > 0 && !_sftpClient.Exists(GetPath(targetDirectory)))
                 await createDirectoryAsync(targetDirectory);
 
             var allowOverwrite = moveOptions.remoteExistsOption == SFtpRemoteExistsOption.overwrite;
 
             // If the target exists and overwrite is not requested, the move returns silently and
             // the source stays where it is.
-            if (_ftpClient.Exists(relativeTargetPath))
+            if (_sftpClient.Exists(relativeTargetPath))
             {
                 if (!allowOverwrite)
                     return;
 
                 // The existing target is deleted first, so that the rename that follows does not
                 // run into an existing file.
-                await _ftpClient.DeleteFileAsync(relativeTargetPath, default);
+                await _sftpClient.DeleteFileAsync(relativeTargetPath, default);
             }
 
-            var fileInfo = await _ftpClient.GetAsync(relativeSourcePath, default);
+            var fileInfo = await _sftpClient.GetAsync(relativeSourcePath, default);
             // This is a server-side rename, so no file data is transferred.
             fileInfo.MoveTo(relativeTargetPath);
         }
@@ -245,10 +245,10 @@ namespace calvalor.SDK.FTP
 
             // Creating a folder that already exists is a no-op. Only the last folder of the path
             // is created, so its parents must already exist.
-            if (_ftpClient.Exists(relativeDirectoryPath))
+            if (_sftpClient.Exists(relativeDirectoryPath))
                 return;
 
-            await _ftpClient.CreateDirectoryAsync(relativeDirectoryPath);
+            await _sftpClient.CreateDirectoryAsync(relativeDirectoryPath);
         }
 
         public async Task uploadFileAsync(string localPath, string remotePath, [SDKParam(typeof(SFtpUploadFileOptions))] IScriptObject? options = null)
@@ -289,7 +289,7 @@ namespace calvalor.SDK.FTP
 
                 // The synchronous upload runs on the thread pool so that the script thread is not
                 // blocked. The stream is disposed only after it completes.
-                await Task.Run(() => _ftpClient.UploadFile(fileStream, relativeTargetPath, allowOverwrite, action));
+                await Task.Run(() => _sftpClient.UploadFile(fileStream, relativeTargetPath, allowOverwrite, action));
             }
         }
 
@@ -335,7 +335,7 @@ namespace calvalor.SDK.FTP
                     action = (p) => internalAction(new SFtpProgressInfo(string.Empty, remotePath, p, fileSize).ToJavaScriptObject(scriptEngine));
                 }
 
-                await Task.Run(() => _ftpClient.UploadFile(memoryStream, relativeTargetPath, allowOverwrite, action));
+                await Task.Run(() => _sftpClient.UploadFile(memoryStream, relativeTargetPath, allowOverwrite, action));
             }
         }
         public async Task uploadFileBytesAsync(ITypedArray<byte> bytes, string? remoteDirectoryPath, string? remoteFileName, [SDKParam(typeof(SFtpUploadFileBytesOptions))] IScriptObject? options = null)
@@ -352,7 +352,7 @@ namespace calvalor.SDK.FTP
 
             var relativeDirectoryPath = GetPath(directoryPath);
 
-            await _ftpClient.DeleteDirectoryAsync(relativeDirectoryPath);
+            await _sftpClient.DeleteDirectoryAsync(relativeDirectoryPath);
         }
 
         public async Task deleteFileAsync(string filePath)
@@ -364,7 +364,7 @@ namespace calvalor.SDK.FTP
 
             var relativeFilePath = GetPath(filePath);
 
-            await _ftpClient.DeleteFileAsync(relativeFilePath, default);
+            await _sftpClient.DeleteFileAsync(relativeFilePath, default);
         }
         public async Task deleteFileAsync(string filePath, string? fileName)
         {
@@ -382,7 +382,7 @@ namespace calvalor.SDK.FTP
 
             var relativeFilePath = GetPath(filePath);
 
-            return await _ftpClient.ExistsAsync(relativeFilePath);
+            return await _sftpClient.ExistsAsync(relativeFilePath);
         }
 
         public async Task<bool> fileExistsAsync(string directoryPath, string? fileName)
@@ -432,7 +432,7 @@ namespace calvalor.SDK.FTP
 
             // The size is read before the transfer so that every progress report can carry the
             // total. This also fails early if the remote file does not exist.
-            var fileAttributes = _ftpClient.GetAttributes(relativeSourcePath);
+            var fileAttributes = _sftpClient.GetAttributes(relativeSourcePath);
             // FileShare.None keeps other processes from opening the local file during the
             // download.
             using (var fileStream = new FileStream(localPath, fileMode, FileAccess.Write, FileShare.None))
@@ -449,10 +449,10 @@ namespace calvalor.SDK.FTP
                 {
                     if (fileMode != FileMode.Append)
                     {
-                        _ftpClient.DownloadFile(relativeSourcePath, fileStream, action);
+                        _sftpClient.DownloadFile(relativeSourcePath, fileStream, action);
                         return;
                     }
-                    using (var remoteStream = _ftpClient.OpenRead(relativeSourcePath))
+                    using (var remoteStream = _sftpClient.OpenRead(relativeSourcePath))
                     {
                         remoteStream.Seek(fileStream.Length, SeekOrigin.Begin);
                         remoteStream.CopyTo(fileStream);
@@ -481,7 +481,7 @@ namespace calvalor.SDK.FTP
 
             var scriptEngine = ScriptEngine.Current;
 
-            var fileAttributes = _ftpClient.GetAttributes(relativeSourcePath);
+            var fileAttributes = _sftpClient.GetAttributes(relativeSourcePath);
             using (var stream = new MemoryStream())
             {
                 Action<ulong>? action = null;
@@ -494,7 +494,7 @@ namespace calvalor.SDK.FTP
 
                 // The buffer is filled completely before it is converted, so the result is the
                 // whole file.
-                await Task.Run(() => _ftpClient.DownloadFile(relativeSourcePath, stream, action));
+                await Task.Run(() => _sftpClient.DownloadFile(relativeSourcePath, stream, action));
 
                 return stream.ToTypedArray(4096);
             }
@@ -532,7 +532,7 @@ namespace calvalor.SDK.FTP
             // reach the script. Symbolic links and other special entries are left out as well.
             foreach (var item in items.Where(i => i.IsRegularFile))
             {
-                var fileInfo = new FileInfo(item, _ftpClient.WorkingDirectory);
+                var fileInfo = new FileInfo(item, _sftpClient.WorkingDirectory);
                 if (fileInfo is not ISupportConvertToJavaScriptObject obj)
                     continue;
 
@@ -559,7 +559,7 @@ namespace calvalor.SDK.FTP
         {
             var sftpFiles = new List<SftpFile>();
 
-            var files = _ftpClient.ListDirectory(directoryPath).ToList();
+            var files = _sftpClient.ListDirectory(directoryPath).ToList();
 
             for (var i = 0; i < files.Count; i++)
             {
@@ -606,7 +606,7 @@ namespace calvalor.SDK.FTP
         /// </summary>
         public void Dispose()
         {
-            _ftpClient.Dispose();
+            _sftpClient.Dispose();
         }
     }
 }
