@@ -54,10 +54,10 @@ namespace calvalor.SDK.FTP
             else
                 _sftpClient = new SftpClient(connectionSettings.host, connectionSettings.username, connectionSettings.password);
 
-            _sftpClient.OperationTimeout = TimeSpan.FromMilliseconds(connectionSettings.readTimeout);
-
             // The read timeout setting is in milliseconds and applies to each SFTP operation, not
             // to a whole transfer.
+            _sftpClient.OperationTimeout = TimeSpan.FromMilliseconds(connectionSettings.readTimeout);
+
             if (!string.IsNullOrWhiteSpace(connectionSettings.path))
             {
                 // This turns the configured base folder into an absolute, slash-separated path,
