@@ -9,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using calvalor.SDK.FTP.Enums.SFtp;
 using Calvalor.Scripting.SDKCore;
