@@ -13,7 +13,7 @@ using GM = Unity.Licensing.Genesis.Models;
 
 namespace Unity.Licensing.Client.Communication.Tests;
 
-public class ClientPart2Tests
+public class FloatingLicensingAndSeatsTests
 {
     private static string FeatureStatus(string feature) => $"{{\"messageType\":\"FeatureStatusRequest\",\"feature\":\"{feature}\"}}";
     private static string ReturnBorrow(string token) => $"{{\"messageType\":\"ReturnBorrowRequest\",\"leaseToken\":\"{token}\"}}";

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Unity.Licensing.Client.Communication.Tests;
 
-public class ClientPart1Tests
+public class HandshakeActivationAndImportTests
 {
     private static string Handshake(string version) =>
         $"{{\"messageType\":\"HandshakeRequest\",\"protocolVersion\":\"{version}\",\"userAgent\":\"try\"}}";
