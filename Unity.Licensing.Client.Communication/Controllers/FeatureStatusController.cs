@@ -45,7 +45,7 @@ internal class FeatureStatusController : Controller<FeatureStatusRequest>
             : new FeatureStatusResponse
             {
                 ResponseCode = 1404,
-                ResponseStatus = "'" + request?.Feature + "' feature not implemented",
+                ResponseStatus = "'" + request.Feature + "' feature not implemented",
             };
 
         // Matching ignores case, so "borrow" and "BORROW" both select Feature.Borrow. A blank name
@@ -55,13 +55,11 @@ internal class FeatureStatusController : Controller<FeatureStatusRequest>
             return fail;
         }
 
-        FeatureStatusResponse response = feature switch
+        return feature switch
         {
             Feature.Borrow => GetBorrowFeatureStatus(ct).GetAwaiter().GetResult(),
             _ => fail,
         };
-
-        return response;
     }
 
     private async Task<FeatureStatusResponse> GetBorrowFeatureStatus(CancellationToken ct = default)
