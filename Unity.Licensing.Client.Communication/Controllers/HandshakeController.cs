@@ -60,7 +60,7 @@ namespace Unity.Licensing.Client.Communication.Controllers
                     .GetAwaiter().GetResult();
             }
 
-            var response = new HandshakeResponse
+            return new HandshakeResponse
             {
                 ResponseCode = 200,
                 ResponseStatus = "Handshake successful",
@@ -72,8 +72,6 @@ namespace Unity.Licensing.Client.Communication.Controllers
                 MachineId = m_ContextProvider.GetMachineId(PlatformHelper.RuntimeInfo),
                 CorrelationId = System.Diagnostics.Activity.Current?.RootId,
             };
-
-            return response;
         }
     }
 }
