@@ -39,16 +39,16 @@ namespace Unity.Licensing.Client.Communication.Controllers
 
             // Success returns 201 with the file path. Failure returns 400 with an empty path and
             // the service's error text.
-            var result = new ManualLicenseActivationResponse
+            var response = new ManualLicenseActivationResponse
             {
                 FilePath = filePathResult.Success ? filePathResult.Value : string.Empty,
                 ResponseCode = filePathResult.Success ? 201 : 400,
                 ResponseStatus = filePathResult.Success ? k_StrFileGeneratedSuccessfully : filePathResult.Error,
             };
 
-            m_Logger.LogInformation("Finished handling manual license activation request: filePath=\"{response.FilePath}\", responseCode:{response.ResponseCode}, responseStatus=\"{response.ResponseStatus}\"", result.FilePath, result.ResponseCode, result.ResponseStatus);
+            m_Logger.LogInformation("Finished handling manual license activation request: filePath=\"{response.FilePath}\", responseCode:{response.ResponseCode}, responseStatus=\"{response.ResponseStatus}\"", response.FilePath, response.ResponseCode, response.ResponseStatus);
 
-            return result;
+            return response;
         }
     }
 }
