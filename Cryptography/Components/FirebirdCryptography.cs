@@ -154,7 +154,7 @@ namespace Cryptography.Components
         {
             try
             {
-                int result = 0;
+                int result = FailCodes.Success;
                 CleanupResources();
                 if (ExtractPrivateKey(privateKeyFilePath, privateKeyPassword))
                 {
@@ -167,29 +167,29 @@ namespace Cryptography.Components
                             {
                                 if (!SaveEncryptedPrivateKey())
                                 {
-                                    result = 5;
+                                    result = FailCodes.SaveEncryptedPrivateKeyFailed;
                                 }
                             }
 
                             else
                             {
-                                result = 4;
+                                result = FailCodes.PrivateKeyValidationFailed;
                             }
 
                         }
                         else
                         {
-                            result = 3;
+                            result = FailCodes.PrivateKeyToMemoryFailure;
                         }
                     }
                     else
                     {
-                        result = 2;
+                        result = FailCodes.PrivateKeyRestoreFailed;
                     }
                 }
                 else
                 {
-                    result = 1;
+                    result = FailCodes.PrivateKeyInvalidPassword;
                 }
                 return result;
             }
