@@ -1317,9 +1317,9 @@ namespace Cryptography.Components
             const uint PUBLICKEYBLOB = 6;
             IntPtr ptrPubKey;
             IntPtr pCertContext;
-            string keyspecOID;
+            string containerName;
             RSACryptoServiceProvider rsa = null;
-            IntPtr dwKeySpec = IntPtr.Zero;
+            IntPtr hProv = IntPtr.Zero;
 
             ptrPubKey = IntPtr.Zero;
             pCertContext = IntPtr.Zero;
@@ -1333,23 +1333,23 @@ namespace Cryptography.Components
             IntPtr hKey = IntPtr.Zero;
             try
             {
-                keyspecOID = null;
+                containerName = null;
 
                 //Acquire the provider context, creating the key set or using the machine key set when needed
-                if (!Crypt32.CryptAcquireContext(ref dwKeySpec, keyspecOID, null, PROV_RSA_FULL, 0) &&
-                    !Crypt32.CryptAcquireContext(ref dwKeySpec, keyspecOID, null, PROV_RSA_FULL, CRYPT_NEWKEYSET) &&
-                    !Crypt32.CryptAcquireContext(ref dwKeySpec, keyspecOID, null, PROV_RSA_FULL, CRYPT_MACHINE_KEYSET) &&
-                    !Crypt32.CryptAcquireContext(ref dwKeySpec, keyspecOID, null, PROV_RSA_FULL, CRYPT_MACHINE_KEYSET | CRYPT_NEWKEYSET))
+                if (!Crypt32.CryptAcquireContext(ref hProv, containerName, null, PROV_RSA_FULL, 0) &&
+                    !Crypt32.CryptAcquireContext(ref hProv, containerName, null, PROV_RSA_FULL, CRYPT_NEWKEYSET) &&
+                    !Crypt32.CryptAcquireContext(ref hProv, containerName, null, PROV_RSA_FULL, CRYPT_MACHINE_KEYSET) &&
+                    !Crypt32.CryptAcquireContext(ref hProv, containerName, null, PROV_RSA_FULL, CRYPT_MACHINE_KEYSET | CRYPT_NEWKEYSET))
                 {
                     throw new Exception(string.Format("CryptAcquireContext returned the following error: {0}",
                             new System.ComponentModel.Win32Exception(Marshal.GetLastWin32Error()).Message));
                 }
 
-                IntPtr ptr1 = Marshal.ReadIntPtr(pCertContext, 3 * IntPtr.Size); //This deals with the CERT_CONTEXT pointer.
+                IntPtr pCertInfo = Marshal.ReadIntPtr(pCertContext, 3 * IntPtr.Size); //This deals with the CERT_CONTEXT pointer.
                 //SubjectPublicKeyInfo of CERT_INFO is at 0x38 in a 32-bit process and at 0x60 in a 64-bit one
-                IntPtr puPubKeyStruct = IntPtr.Add(ptr1, IntPtr.Size == 8 ? 0x60 : 0x38);
+                IntPtr pSubjectPublicKeyInfo = IntPtr.Add(pCertInfo, IntPtr.Size == 8 ? 0x60 : 0x38);
 
-                if (!Crypt32.CryptImportPublicKeyInfo(dwKeySpec, Crypt32.PKCS_7_OR_X509, puPubKeyStruct, ref hKey))
+                if (!Crypt32.CryptImportPublicKeyInfo(hProv, Crypt32.PKCS_7_OR_X509, pSubjectPublicKeyInfo, ref hKey))
                 {
                     var lastError = Marshal.GetLastWin32Error();
                     throw new Exception("CryptImportPublicKeyInfo returned the following error: " + lastError.ToString());
@@ -1399,8 +1399,8 @@ namespace Cryptography.Components
                 if (pCertContext != IntPtr.Zero)
                     Crypt32.CertFreeCertificateContext(pCertContext);
 
-                if (dwKeySpec != IntPtr.Zero)
-                    Crypt32.CryptReleaseContext(dwKeySpec, 0);
+                if (hProv != IntPtr.Zero)
+                    Crypt32.CryptReleaseContext(hProv, 0);
 
                 if (ptrPubKey != IntPtr.Zero)
                     Marshal.FreeHGlobal(ptrPubKey);
