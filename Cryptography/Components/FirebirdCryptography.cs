@@ -1325,7 +1325,7 @@ namespace Cryptography.Components
             pCertContext = IntPtr.Zero;
 
             //Get the certificate context from the certificate
-            pCertContext = (IntPtr)Crypt32.CertCreateCertificateContext(
+            pCertContext = Crypt32.CertCreateCertificateContext(
                 Crypt32.PKCS_7_OR_X509, x509.GetRawCertData(), x509.GetRawCertData().Length);
             if (pCertContext == IntPtr.Zero)
                 throw new Exception(string.Format("CertCreateCertificateContext returned null. LastError={0}", Marshal.GetLastWin32Error()));
