@@ -1372,21 +1372,21 @@ namespace Cryptography.Components
                 }
 
                 //Put the return byte array to a new byte arry to get a hard copy
-                byte[] pubKeyLength = new byte[4];
-                Marshal.Copy(IntPtr.Add(ptrPubKey, 16), pubKeyLength, 0, 4);
+                byte[] exponent = new byte[4];
+                Marshal.Copy(IntPtr.Add(ptrPubKey, 16), exponent, 0, 4);
                 //Windows is littl-endian, convert big endian to littl endian
-                Array.Reverse(pubKeyLength);
+                Array.Reverse(exponent);
                 //Read byte array as int
                 int bitLen = Marshal.ReadInt32(ptrPubKey, 12);
 
-                byte[] publicKey = new byte[bitLen / 8];
-                Marshal.Copy(IntPtr.Add(ptrPubKey, 20), publicKey, 0, bitLen / 8);
-                Array.Reverse(publicKey);
+                byte[] modulus = new byte[bitLen / 8];
+                Marshal.Copy(IntPtr.Add(ptrPubKey, 20), modulus, 0, bitLen / 8);
+                Array.Reverse(modulus);
 
                 RSAParameters rsaParameters = new RSAParameters();
 
-                rsaParameters.Exponent = pubKeyLength;
-                rsaParameters.Modulus = publicKey;
+                rsaParameters.Exponent = exponent;
+                rsaParameters.Modulus = modulus;
 
                 rsa = new RSACryptoServiceProvider();
                 rsa.ImportParameters(rsaParameters);
