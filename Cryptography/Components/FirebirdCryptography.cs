@@ -1278,8 +1278,8 @@ namespace Cryptography.Components
             try
             {
                 result = true;
-                RSACryptoServiceProvider encryptedRsa = new RSACryptoServiceProvider();
-                byte[] s2;
+                RSACryptoServiceProvider privateRsa = new RSACryptoServiceProvider();
+                byte[] testData;
                 RSACryptoServiceProvider publicRsa;
                 try
                 {
@@ -1289,12 +1289,12 @@ namespace Cryptography.Components
                 {                    
                     throw new Exception("Cannot validate the private key with the public key");
                 }
-                s2 = Encoding.ASCII.GetBytes("Cert");
+                testData = Encoding.ASCII.GetBytes("Cert");
                 RSAParameters parameter = ReadPrivateKey(null);
-                encryptedRsa.ImportParameters(parameter);
-                byte[] signed = encryptedRsa.SignData(s2, new MD5CryptoServiceProvider());
+                privateRsa.ImportParameters(parameter);
+                byte[] signed = privateRsa.SignData(testData, new MD5CryptoServiceProvider());
 
-                result = publicRsa.VerifyData(s2, new MD5CryptoServiceProvider(), signed);
+                result = publicRsa.VerifyData(testData, new MD5CryptoServiceProvider(), signed);
 
             }
             catch (Exception ex)
