@@ -916,8 +916,7 @@ namespace Cryptography.Components
         //This method trims the rsastring and returns a byte array..
         private byte[] TrimExtractRsaString(string value, int length)
         {
-            byte[] result = null;
-            result = new byte[length];
+            byte[] result = new byte[length];
 
             string[] elements;
             int position;
